@@ -1,0 +1,15 @@
+using Microsoft.Xna.Framework;
+
+namespace Editor.Data
+{
+    /// <summary>
+    /// The polygon type
+    /// </summary>
+    public enum PolygonType
+    {
+        /// <summary>
+        /// Physic polygon type
+        /// </summary>
+        Physics,        
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+
+namespace GameEngine.LevelGeneration.Graphs
+{
+    public class Node
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace GameEngine.ScreenSystem
+{
+    public enum MouseButton
+    {
+        Left,
+        Right,
+        Middle,
+    }
+}

@@ -1,0 +1,12 @@
+namespace GameEngine.TextureGeneration
+{
+    public enum BloodAmount
+    {
+        FourLiter,
+        TwoLiter,
+        OneLiter,
+        HalfLiter,
+        QuarterLiter,
+        OneDeciliter,
+    }
+}

@@ -1,0 +1,7 @@
+namespace GamePrototype.GameLogic {
+	public enum AmmoType
+    {
+        Heavy,
+        Light
+    }
+}

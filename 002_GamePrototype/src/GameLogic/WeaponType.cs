@@ -1,0 +1,11 @@
+namespace GamePrototype.GameLogic {
+	public enum WeaponType
+    {
+        M4,
+        Beretta,
+        MiniShotgun,
+        Garand,
+        Uzi, 
+        Minigun
+    }
+}
