@@ -1,6 +1,4 @@
-using GameEngine.ProceduralForest;
 using GameEngine.Xml;
-using XmlMap;
 
 namespace GameEngine
 {

@@ -1,6 +1,5 @@
 using System;
 
-using CustomContentTypes;
 using GameEngine.Xml;
 
 using Microsoft.Xna.Framework;

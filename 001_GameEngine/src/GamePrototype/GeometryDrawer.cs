@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using GameEngine;
 using GameEngine.Helpers;
 using GameEngine.Xml;
-using GameEngine.Xml.Geometry;
 using Microsoft.Xna.Framework.Content;
 
 namespace GamePrototype

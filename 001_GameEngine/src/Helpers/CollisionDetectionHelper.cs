@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using GameEngine.Xml;
 using GameEngine.LevelGeneration;
 using System.Xml.Serialization;
-using GameEngine.Helpers.Collision;
 
 namespace GameEngine.Helpers
 {

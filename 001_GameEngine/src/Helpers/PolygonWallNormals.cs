@@ -8,7 +8,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GameEngine.Graphics;
 
 namespace GameEngine.Helpers {
 /// <summary>

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GameEngine.Graphics;
 using GamePrototype;
 
 namespace GameEngine.Helpers {

@@ -3,9 +3,7 @@ using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using GameEngine.Xml.Primitives;
 using GameEngine.LevelGeneration;
-using GameEngine.AnimationSystem;
 using GameEngine.Cameras;
 
 namespace GameEngine.Xml

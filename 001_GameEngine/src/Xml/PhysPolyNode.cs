@@ -1,6 +1,5 @@
 using System.Xml;
 using Microsoft.Xna.Framework;
-using GameEngine.Xml.Geometry;
 
 namespace GameEngine.Xml
 {

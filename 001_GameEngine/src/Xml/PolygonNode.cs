@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using XmlHelper = GameEngine.Xml.XmlHelper;
-using ScrollShooter;
 using GameEngine.Helpers;
 using System.Xml;
 using System.ComponentModel;

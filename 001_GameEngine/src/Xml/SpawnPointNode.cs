@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.ComponentModel;
 
-using Skeletal;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

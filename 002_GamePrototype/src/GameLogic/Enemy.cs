@@ -1,8 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using GameEngine.Xml;
-using GameEngine.Audio;
-using GameEngine.Models;
 using GameEngine;
 
 namespace GamePrototype.GameLogic

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
-using GamePrototype.Content;
 using GameEngine;
 using GameEngine.Helpers;
 using GameEngine.Xml;
@@ -10,7 +9,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using GameEngine.Models;
 
 namespace GamePrototype.GameLogic
 {

@@ -1,14 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
-using GamePrototype.Localization;
 using GameEngine.LevelGeneration;
 using GameEngine.Helpers;
 using GameEngine.ScreenSystem;
-using GameEngine.Collisions;
-using GameEngine.Lights;
-using GameEngine.TileEngine;
-using GameEngine.TileEngine.Layers;
 using Microsoft.Xna.Framework.Input;
 using GameEngine.Xml;
 using GamePrototype.GameLogic;

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using GameEngine.LevelGeneration;
 using GameEngine.Xml;
-using GameEngine.TileEngine.Layers;
 using GameEngine.Helpers;
 using Microsoft.Xna.Framework.Content;
 
