@@ -57,7 +57,7 @@ namespace GamePrototype
                     {
                         var node = new LevelTileNode("leveltile-(" + x + "," + y + ")");
 
-                        if (Level[x, y].SpecialType == SpecialTileNodeType.Normal)
+                        if (Level[x, y].SpecialType == SpecialTileNodeType.None)
                             node.ChildNodes.AddRange(TilesetManager.LoadRandomTile(Level[x, y].TileType));
                         else node.ChildNodes.AddRange(TilesetManager.LoadRandomSpecialTile(Level[x, y].SpecialType));
 

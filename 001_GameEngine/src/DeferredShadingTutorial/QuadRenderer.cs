@@ -18,7 +18,7 @@ namespace DeferredShadingTutorial
 
         public void LoadContent(GraphicsDevice device)
         {
-            vertexDecl = new VertexDeclaration(device, VertexPositionTexture.VertexElements);
+            vertexDecl = new VertexDeclaration(VertexPositionTexture.VertexElements);
             verts = new VertexPositionTexture[]
             {
                 new VertexPositionTexture(new Vector3(0, 0, 0), new Vector2(1, 1)),

@@ -19,7 +19,7 @@ namespace GamePrototype
 
         public void Load(ContentManager content, GraphicsDevice device)
         {
-            declaration = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
+            declaration = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
             gbuffer = content.Load<Effect>("enginefx\\RenderGBuffer");
         }
 

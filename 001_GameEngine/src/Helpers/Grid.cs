@@ -176,7 +176,7 @@ namespace GameEngine.Helpers
             buffer.SetData(vertices);
 
             //configure the vertex declaration for the model...in this case it won't actually change
-            decl = new VertexDeclaration(graphicsDevice, VertexPositionColor.VertexElements);
+            decl = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
 
         public void Unload()

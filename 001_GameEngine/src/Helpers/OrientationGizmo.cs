@@ -31,7 +31,7 @@ namespace GameEngine.Helpers
             vertices = new VertexPositionColor[6];
             buffer.SetData(vertices);
 
-            declaration = new VertexDeclaration(graphicsDevice, VertexPositionColor.VertexElements);
+            declaration = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
         public void Update(Camera camera)
         {

@@ -16,7 +16,7 @@ namespace GameEngine.Helpers
         {
             this.primitivesEffect = primitivesEffect;
 
-            vertDecl = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+            vertDecl = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
 
         public void DrawPolys(ForestHandler forest, DrawInfo di)

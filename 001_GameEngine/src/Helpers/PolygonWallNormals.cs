@@ -87,7 +87,7 @@ public class PolygonWallNormals : Geometry {
 		result.indices = new IndexBuffer(device, typeof(int), indices.Length, BufferUsage.WriteOnly);
 		result.indices.SetData<int>(indices);
 
-		result.decl = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
+		result.decl = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
 		// Two triangles per edge give the primitive count.
 		result.vertexCount = result.primitiveCount = points.Count * 2;
 		result.primitiveType = PrimitiveType.TriangleList;

@@ -17,7 +17,7 @@ namespace GameEngine.Helpers
         {
             this.primitivesEffect = primitivesEffect;
 
-            vertDecl = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+            vertDecl = new VertexDeclaration(VertexPositionColor.VertexElements);
 
             InitializeCircleVertices();
             InitializeRayVertices();

@@ -78,7 +78,7 @@ namespace GameEngine.Helpers
             // As a strip, 0,1,3,2 yields triangles (0,1,3) and (1,3,2), which together cover the
             // quad.
             q.indices.SetData(new short[] { 0, 1, 3, 2 });
-            q.decl = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            q.decl = new VertexDeclaration(VertexPositionColorTexture.VertexElements);
 
             // Example: height (0,1,0) and end-start (1,0,0) give (0,0,-1). If height is zero or
             // parallel to the base, the cross product is zero and has no direction to normalize.
@@ -113,7 +113,7 @@ namespace GameEngine.Helpers
             q.buffer.SetData(verts);
             q.indices = new IndexBuffer(device, typeof(short), 4, BufferUsage.WriteOnly);
             q.indices.SetData(new short[] { 0, 1, 3, 2 }); ;
-            q.decl = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
+            q.decl = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
 
             q.size = VertexPositionNormalTexture.SizeInBytes;
 
@@ -151,7 +151,7 @@ namespace GameEngine.Helpers
             q.buffer.SetData(verts);
             q.indices = new IndexBuffer(device, typeof(short), 4, BufferUsage.WriteOnly);
             q.indices.SetData(new short[] { 0, 1, 3, 2 }); ;
-            q.decl = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            q.decl = new VertexDeclaration(VertexPositionColorTexture.VertexElements);
 
             q.size = VertexPositionColorTexture.SizeInBytes;
 

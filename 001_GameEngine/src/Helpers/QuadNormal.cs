@@ -57,7 +57,7 @@ namespace GameEngine.Helpers
             q.indices = new IndexBuffer(device, typeof(short), 4, BufferUsage.WriteOnly);
             // Strip order 0,1,3,2 turns the four edge-ordered corners into two triangles.
             q.indices.SetData(new short[] { 0, 1, 3, 2 });
-            q.decl = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
+            q.decl = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
 
             // Facing direction, the same as in Quad: height (0,1,0) with base (1,0,0) gives
             // (0,0,-1).
@@ -104,7 +104,7 @@ namespace GameEngine.Helpers
             q.buffer.SetData(verts);
             q.indices = new IndexBuffer(device, typeof(short), 4, BufferUsage.WriteOnly);
             q.indices.SetData(new short[] { 0, 1, 3, 2 }); ;
-            q.decl = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
+            q.decl = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
 
             q.primitiveCount = 2;
             q.vertexCount = 4;

@@ -67,7 +67,7 @@ namespace GameEngine.Helpers
 
             this.indices.SetData(inds);
             this.buffer.SetData(data);
-            this.decl = new VertexDeclaration(graphicsDevice, VertexPositionColor.VertexElements);
+            this.decl = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
 
         public void Update()

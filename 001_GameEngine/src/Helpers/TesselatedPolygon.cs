@@ -88,7 +88,7 @@ namespace GameEngine.Helpers
             }
             p.buffer.SetData(verts);
 
-            p.decl = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            p.decl = new VertexDeclaration(VertexPositionColorTexture.VertexElements);
 
             p.pointCount = points.Count;
             // The index list holds three indices per triangle.

@@ -85,7 +85,7 @@ public class TesselatedPolygonNormals : Geometry, IDisposable {
 		}
 		result.buffer.SetData<VertexPositionNormalTexture>(data);
 
-		result.decl = new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements);
+		result.decl = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
 
 		result.vertexCount = points.Count;
 		// Three indices make one triangle in a list.

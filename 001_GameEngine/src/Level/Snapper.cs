@@ -51,24 +51,24 @@ namespace GameEngine.Level
 
             VertexPositionColor[] vertices = new VertexPositionColor[14];
             float halfSize = size / 4;
-            vertices[0] = new VertexPositionColor(new Vector3(-size, 0, 0), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[1] = new VertexPositionColor(new Vector3(size, 0, 0), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[2] = new VertexPositionColor(new Vector3(0, 0, size), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[3] = new VertexPositionColor(new Vector3(0, 0, -size), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[4] = new VertexPositionColor(new Vector3(0, size, 0), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[5] = new VertexPositionColor(new Vector3(0, -size, 0), Microsoft.Xna.Framework.Graphics.Color.White);
+            vertices[0] = new VertexPositionColor(new Vector3(-size, 0, 0), Microsoft.Xna.Framework.Color.White);
+            vertices[1] = new VertexPositionColor(new Vector3(size, 0, 0), Microsoft.Xna.Framework.Color.White);
+            vertices[2] = new VertexPositionColor(new Vector3(0, 0, size), Microsoft.Xna.Framework.Color.White);
+            vertices[3] = new VertexPositionColor(new Vector3(0, 0, -size), Microsoft.Xna.Framework.Color.White);
+            vertices[4] = new VertexPositionColor(new Vector3(0, size, 0), Microsoft.Xna.Framework.Color.White);
+            vertices[5] = new VertexPositionColor(new Vector3(0, -size, 0), Microsoft.Xna.Framework.Color.White);
 
             // lower xz sheet
-            vertices[6] = new VertexPositionColor(new Vector3(-halfSize, -halfSize, -halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[7] = new VertexPositionColor(new Vector3(halfSize, -halfSize, -halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[8] = new VertexPositionColor(new Vector3(halfSize, -halfSize, halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[9] = new VertexPositionColor(new Vector3(-halfSize, -halfSize, halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
+            vertices[6] = new VertexPositionColor(new Vector3(-halfSize, -halfSize, -halfSize), Microsoft.Xna.Framework.Color.White);
+            vertices[7] = new VertexPositionColor(new Vector3(halfSize, -halfSize, -halfSize), Microsoft.Xna.Framework.Color.White);
+            vertices[8] = new VertexPositionColor(new Vector3(halfSize, -halfSize, halfSize), Microsoft.Xna.Framework.Color.White);
+            vertices[9] = new VertexPositionColor(new Vector3(-halfSize, -halfSize, halfSize), Microsoft.Xna.Framework.Color.White);
 
             // upper xz sheet
-            vertices[10] = new VertexPositionColor(new Vector3(-halfSize, halfSize, -halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[11] = new VertexPositionColor(new Vector3(halfSize, halfSize, -halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[12] = new VertexPositionColor(new Vector3(halfSize, halfSize, halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
-            vertices[13] = new VertexPositionColor(new Vector3(-halfSize, halfSize, halfSize), Microsoft.Xna.Framework.Graphics.Color.White);
+            vertices[10] = new VertexPositionColor(new Vector3(-halfSize, halfSize, -halfSize), Microsoft.Xna.Framework.Color.White);
+            vertices[11] = new VertexPositionColor(new Vector3(halfSize, halfSize, -halfSize), Microsoft.Xna.Framework.Color.White);
+            vertices[12] = new VertexPositionColor(new Vector3(halfSize, halfSize, halfSize), Microsoft.Xna.Framework.Color.White);
+            vertices[13] = new VertexPositionColor(new Vector3(-halfSize, halfSize, halfSize), Microsoft.Xna.Framework.Color.White);
 
 
             short[] ind = { 0, 1, // axes
@@ -80,7 +80,7 @@ namespace GameEngine.Level
                          2, 3, 0};
             indices.SetData(ind);
             buffer.SetData(vertices);
-            decl = new VertexDeclaration(GraphicsDevice, VertexPositionColor.VertexElements);
+            decl = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
 
         public void Update()

@@ -50,6 +50,13 @@ namespace GameEngine.LevelGeneration
         /// Crossing
         /// </summary>
         Crossing = 2 + Tintersection,
+
+        /// <summary>
+        /// Single exits, as flags: -Z, +X and +Z (the -X exit is part of every tile)
+        /// </summary>
+        WeNorth = 2,
+        WeSouth = 4,
+        WeWest = 8,
     }
 
     /// <summary>

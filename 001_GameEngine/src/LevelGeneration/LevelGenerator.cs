@@ -316,13 +316,13 @@ namespace GameEngine.LevelGeneration
 
             /* We get all the undecided edges for the tile and put them in the list to be
              * randomly shuffled. */
-            if (tile.TopEdge == EdgeState.Unknown)
+            if (tile.TopEdge == EdgeState.None)
                 directions.Add(Rotation.Up);
-            if (tile.RightEdge == EdgeState.Unknown)
+            if (tile.RightEdge == EdgeState.None)
                 directions.Add(Rotation.Right);
-            if (tile.BottomEdge == EdgeState.Unknown)
+            if (tile.BottomEdge == EdgeState.None)
                 directions.Add(Rotation.Down);
-            if (tile.LeftEdge == EdgeState.Unknown)
+            if (tile.LeftEdge == EdgeState.None)
                 directions.Add(Rotation.Left);
 
             if (directions.Count == 0) return;
@@ -357,10 +357,10 @@ namespace GameEngine.LevelGeneration
             /* If the tile limit is reached, block off all remaining edges. */
             if (numberOfTiles != directions.Count)
             {
-                tile.TopEdge = tile.TopEdge == EdgeState.Unknown ? EdgeState.Blocked: tile.TopEdge;
-                tile.RightEdge = tile.RightEdge == EdgeState.Unknown ? EdgeState.Blocked : tile.RightEdge;
-                tile.BottomEdge = tile.BottomEdge == EdgeState.Unknown ? EdgeState.Blocked : tile.BottomEdge;
-                tile.LeftEdge = tile.LeftEdge == EdgeState.Unknown ? EdgeState.Blocked : tile.LeftEdge;
+                tile.TopEdge = tile.TopEdge == EdgeState.None ? EdgeState.Blocked: tile.TopEdge;
+                tile.RightEdge = tile.RightEdge == EdgeState.None ? EdgeState.Blocked : tile.RightEdge;
+                tile.BottomEdge = tile.BottomEdge == EdgeState.None ? EdgeState.Blocked : tile.BottomEdge;
+                tile.LeftEdge = tile.LeftEdge == EdgeState.None ? EdgeState.Blocked : tile.LeftEdge;
                 return;
             }
 

@@ -36,7 +36,7 @@ namespace GameEngine.Physics
         public void Load(ContentManager content, GraphicsDevice device)
         {
             effect = content.Load<Effect>("enginefx\\RenderGBuffer");
-            decl = new VertexDeclaration(device, VertexPositionColor.VertexElements);
+            decl = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
 
         public void DrawAsPoints(DrawInfo di, ParticleSystem ps, Color color, float minSize, float maxSize, float intensity)
@@ -51,7 +51,7 @@ namespace GameEngine.Physics
                 effect.Parameters["World"].SetValue(Matrix.Identity);
                 effect.Begin();
                 effect.CurrentTechnique.Passes[0].Begin();
-                di.GraphicsDevice.DrawUserPrimitives(PrimitiveType.PointList, pointList, 0, count);
+                di.GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineList, pointList, 0, count / 2);
                 effect.CurrentTechnique.Passes[0].End();
                 effect.End();
             }

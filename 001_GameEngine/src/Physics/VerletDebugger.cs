@@ -36,9 +36,9 @@ namespace GameEngine.Physics
         }
         public void Initialize(GraphicsDevice graphics)
         {
-            basicEffect = new BasicEffect(graphics, null);
+            basicEffect = new BasicEffect(graphics);
 
-            vertexDeclaration = new VertexDeclaration(graphics, VertexPositionColor.VertexElements);
+            vertexDeclaration = new VertexDeclaration(VertexPositionColor.VertexElements);
             vertexBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), visibleConstraints.Count * 2, BufferUsage.WriteOnly);
             vertices = new VertexPositionColor[visibleConstraints.Count * 2];
 

@@ -98,7 +98,7 @@ namespace GameEngine.TextureGeneration
             {
                 realTextureSize *= 2;
             } while (realTextureSize < canvasSize);
-            texture = new Texture2D(gd, realTextureSize, realTextureSize, 0, TextureUsage.None, SurfaceFormat.Color);
+            texture = new Texture2D(gd, realTextureSize, realTextureSize, true, SurfaceFormat.Color);
             bloodTiles = new float[canvasSize, canvasSize];
             for (int i = 0; i < particles; i++)
             {

@@ -174,13 +174,13 @@ namespace GameEngine.Xml
                 //if the tile is not empty and not specified empty, rotate the models underneath to the right rotation
                 switch (Tile.Rotation)
                 {
-                    case Rotation.Right:
+                    case GameEngine.LevelGeneration.Rotation.Right:
                         modelContainer.Rotation = Quaternion.CreateFromAxisAngle(Vector3.Up, -MathHelper.PiOver2);
                         break;
-                    case Rotation.Down:
+                    case GameEngine.LevelGeneration.Rotation.Down:
                         modelContainer.Rotation = Quaternion.CreateFromAxisAngle(Vector3.Up, -MathHelper.Pi);
                         break;
-                    case Rotation.Left:
+                    case GameEngine.LevelGeneration.Rotation.Left:
                         modelContainer.Rotation = Quaternion.CreateFromAxisAngle(Vector3.Up, -MathHelper.Pi - MathHelper.PiOver2);
                         break;
                 }
@@ -300,13 +300,13 @@ namespace GameEngine.Xml
                     }
                     switch (Tile.Rotation)
                     {
-                        case Rotation.Right:
+                        case GameEngine.LevelGeneration.Rotation.Right:
                             RotatePoints(poly.Points, Matrix.CreateRotationZ(MathHelper.PiOver2));
                             break;
-                        case Rotation.Down:
+                        case GameEngine.LevelGeneration.Rotation.Down:
                             RotatePoints(poly.Points, Matrix.CreateRotationZ(MathHelper.Pi));
                             break;
-                        case Rotation.Left:
+                        case GameEngine.LevelGeneration.Rotation.Left:
                             RotatePoints(poly.Points, Matrix.CreateRotationZ(MathHelper.Pi + MathHelper.PiOver2));
                             break;
                     }

@@ -31,7 +31,9 @@ namespace GameEngine.Xml
             Zombie,
             ZombieLauncher,
             ZombieLauncherInvisible,
-            BigZombie
+            BigZombie,
+            Goal,
+            Teleporter
         }
 
         /// <summary>

@@ -85,13 +85,13 @@ namespace GamePrototype.GameLogic
                     switch (Util.Random.Next(3))
                     {
                         case 0:
-                            splatter[splatterPointer].Texture = bloodTextures.GetRandomTexture(BloodAmount.VERY_BIG);
+                            splatter[splatterPointer].Texture = bloodTextures.GetRandomTexture(BloodAmount.TwoLiter);
                             break;
                         case 1:
-                            splatter[splatterPointer].Texture = bloodTextures.GetRandomTexture(BloodAmount.BIG);
+                            splatter[splatterPointer].Texture = bloodTextures.GetRandomTexture(BloodAmount.OneLiter);
                             break;
                         case 2:
-                            splatter[splatterPointer].Texture = bloodTextures.GetRandomTexture(BloodAmount.MEDIUM);
+                            splatter[splatterPointer].Texture = bloodTextures.GetRandomTexture(BloodAmount.HalfLiter);
                             break;
                     }
                     splatter[splatterPointer].World =

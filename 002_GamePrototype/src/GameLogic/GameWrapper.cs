@@ -345,8 +345,8 @@ namespace GamePrototype.GameLogic
             this.hasLostAndDrawedIt = false;
             // After a device reset the handler rebuilds the per-player render targets and
             // renderers, whose size depends on the viewport.
-            graphics.DeviceReset += new EventHandler(graphics_DeviceReset);
-            texture = new Texture2D(graphics, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            graphics.DeviceReset += graphics_DeviceReset;
+            texture = new Texture2D(graphics, 1, 1, false, SurfaceFormat.Color);
             texture.SetData<Color>(new Color[] { Color.White });
 
             // The level renderer is set up first because render.Level and render.LevelOffset come
@@ -845,7 +845,7 @@ namespace GamePrototype.GameLogic
             // on a difficulty outside 1 to 3, falls through to -1.
             switch (sNode.SpawnPointType)
             {
-                case SpawnPointNode.SpawnType.AmmoSmall:
+                case SpawnPointNode.SpawnType.Ammunition:
                     if (difficulty == 1)
                         return AMMO_RESPAWN_1;
                     if (difficulty == 2)
@@ -923,13 +923,13 @@ namespace GamePrototype.GameLogic
 
             switch (spawnType)
             {
-                case SpawnPointNode.SpawnType.AmmoSmall:
-                case SpawnPointNode.SpawnType.AmmoBig:
+                case SpawnPointNode.SpawnType.Ammunition:
+                case SpawnPointNode.SpawnType.BigAmmo:
                     // A thrown ammo pickup counts as one clip.
                     newSpawnPoint.ItemIntValue = 1; // Number of clips of ammo
                     break;
                 case SpawnPointNode.SpawnType.Weapon:
-                case SpawnPointNode.SpawnType.Grenade:
+                case SpawnPointNode.SpawnType.BigWeapon:
                     // Weapon and grenade points keep the weapon type in ItemIntValue.
                     // SetSpawnPointModel reads it to pick the model, so it has to be set before
                     // that call.
@@ -1045,7 +1045,7 @@ namespace GamePrototype.GameLogic
                 }
                 else if (random < 21) // 5%
                 {
-                    sNode.SpawnPointType = SpawnPointNode.SpawnType.AmmoSmall;
+                    sNode.SpawnPointType = SpawnPointNode.SpawnType.Ammunition;
                 }
                 else // The last 79% get nothing
                 {
@@ -1058,7 +1058,7 @@ namespace GamePrototype.GameLogic
                 // likelihood of 0.25 fills it about a quarter of the time.
                 return;
             }
-            else if(sNode.SpawnPointType == SpawnPointNode.SpawnType.ZombieCannon)
+            else if(sNode.SpawnPointType == SpawnPointNode.SpawnType.ZombieLauncher)
             {
                 // Cannons must pass the likelihood test first. They are not pickups: each becomes
                 // a dynamic node on the spawn point's parent tile and is counted in cannonAmount.
@@ -1074,7 +1074,7 @@ namespace GamePrototype.GameLogic
             // ItemIntValue they already had.
             switch (sNode.SpawnPointType)
             {
-                case SpawnPointNode.SpawnType.AmmoSmall:
+                case SpawnPointNode.SpawnType.Ammunition:
                     sNode.ItemIntValue = AMMO_PER_SPAWN;
                     break;
                 case SpawnPointNode.SpawnType.Health:
@@ -1118,12 +1118,12 @@ namespace GamePrototype.GameLogic
             ModelNode m = null;
             switch (spawnPoint.SpawnPointType)
             {
-                case SpawnPointNode.SpawnType.AmmoSmall:
+                case SpawnPointNode.SpawnType.Ammunition:
                     m = new ModelNode("AmmoModel");
                     m.Asset = @"models\pickups\ammoboxsmall_x";
                     break;
 
-                case SpawnPointNode.SpawnType.AmmoBig:
+                case SpawnPointNode.SpawnType.BigAmmo:
                     m = new ModelNode("AmmoModelBig");
                     m.Asset = @"models\pickups\ammoboxbig_x";
                     break;
@@ -1134,7 +1134,7 @@ namespace GamePrototype.GameLogic
                     break;
 
                 // Weapon spawnpoints and grenade spawnpoint
-                case SpawnPointNode.SpawnType.Grenade:
+                case SpawnPointNode.SpawnType.BigWeapon:
                 case SpawnPointNode.SpawnType.Weapon:
 
                     // ItemIntValue must already hold a WeaponType here; grenade points use the
@@ -1220,11 +1220,11 @@ namespace GamePrototype.GameLogic
             // cannot take is given back with GiveBackObject, so the point stays full.
             switch (fromNode.SpawnPointType)
             {
-                case SpawnPointNode.SpawnType.AmmoSmall:
+                case SpawnPointNode.SpawnType.Ammunition:
                     toPlayer.GiveAmmo(fromNode.ItemIntValue, AmmoType.Light);
                     break;
 
-                case SpawnPointNode.SpawnType.AmmoBig:
+                case SpawnPointNode.SpawnType.BigAmmo:
                     toPlayer.GiveAmmo(fromNode.ItemIntValue, AmmoType.Heavy);
                     break;
 
@@ -1236,7 +1236,7 @@ namespace GamePrototype.GameLogic
                     }
                     break;
 
-                case SpawnPointNode.SpawnType.Grenade:
+                case SpawnPointNode.SpawnType.BigWeapon:
                 case SpawnPointNode.SpawnType.Weapon:
                     WeaponType type = (WeaponType)fromNode.ItemIntValue;
                     // A new weapon of the stored type comes from WeaponFactory only if the player
@@ -1251,12 +1251,12 @@ namespace GamePrototype.GameLogic
                             // the old one is dropped next to the player.
                             Weapon returnWeapon = toPlayer.ExchangeWithCurrentWeapon(weapon);
 
-                            // Minigun, Garand and Grenade are dropped as Grenade points and all
+                            // Minigun and Garand are dropped as BigWeapon points and all
                             // other weapons as Weapon points, which also decides between the small
                             // and the large pickup radius.
-                            if (returnWeapon.Type == WeaponType.Minigun || returnWeapon.Type == WeaponType.Garand || returnWeapon.Type == WeaponType.Grenade)
+                            if (returnWeapon.Type == WeaponType.Minigun || returnWeapon.Type == WeaponType.Garand)
                             {
-                                ThrowItemOnFloor(SpawnPointNode.SpawnType.Grenade, returnWeapon, toPlayer);
+                                ThrowItemOnFloor(SpawnPointNode.SpawnType.BigWeapon, returnWeapon, toPlayer);
                             }
                             else
                             {
@@ -1289,15 +1289,15 @@ namespace GamePrototype.GameLogic
             // put back with GiveObject, so the same instance stays on the floor.
             switch (fromNode.SpawnPointType)
             {
-                case SpawnPointNode.SpawnType.AmmoSmall:
+                case SpawnPointNode.SpawnType.Ammunition:
                     toPlayer.GiveAmmo(fromNode.ItemIntValue, AmmoType.Light);
                     break;
 
-                case SpawnPointNode.SpawnType.AmmoBig:
+                case SpawnPointNode.SpawnType.BigAmmo:
                     toPlayer.GiveAmmo(fromNode.ItemIntValue, AmmoType.Heavy);
                     break;
 
-                case SpawnPointNode.SpawnType.Grenade:
+                case SpawnPointNode.SpawnType.BigWeapon:
                 case SpawnPointNode.SpawnType.Weapon:
                     // Any item on a weapon or grenade point is expected to be a Weapon.
                     Weapon weapon = item as Weapon;
@@ -1511,7 +1511,7 @@ namespace GamePrototype.GameLogic
 
 
                     // Each target has one mip level and uses the display mode's format.
-                    this.targets[i] = new RenderTarget2D(device, vSize.X, vSize.Y, 1, device.DisplayMode.Format);
+                    this.targets[i] = new RenderTarget2D(device, vSize.X, vSize.Y, false, device.DisplayMode.Format, DepthFormat.Depth24);
 
                     this.renderers[i] = new DeferredRenderer(vSize.X, vSize.Y);
                     this.renderers[i].LoadContent(device, this.content);

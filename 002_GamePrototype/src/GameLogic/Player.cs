@@ -134,7 +134,7 @@ namespace GamePrototype.GameLogic
             currentHealth = STARTING_HEALTH;
 
             radius = 25;
-            texture = new Texture2D(graphics, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            texture = new Texture2D(graphics, 1, 1, false, SurfaceFormat.Color);
             texture.SetData(new[] {Color.White});
             damageTexture = content.Load<Texture2D>("HUD/damage");
             healthHeart = content.Load<Texture2D>("HUD/healthheart");
@@ -153,16 +153,16 @@ namespace GamePrototype.GameLogic
 
             Color[] temp = new Color[endTile.Height * endTile.Width];
             endTile.GetData<Color>(temp);
-            tileData.Add(GameEngine.LevelGeneration.TileType.END, (Color[])temp.Clone());
+            tileData.Add(GameEngine.LevelGeneration.TileType.End, (Color[])temp.Clone());
             
             cornTile.GetData<Color>(temp);
-            tileData.Add(GameEngine.LevelGeneration.TileType.CORNER, (Color[])temp.Clone());
+            tileData.Add(GameEngine.LevelGeneration.TileType.Corner, (Color[])temp.Clone());
             hwTile.GetData<Color>(temp);
-            tileData.Add(GameEngine.LevelGeneration.TileType.HALLWAY, (Color[])temp.Clone());
+            tileData.Add(GameEngine.LevelGeneration.TileType.Hallway, (Color[])temp.Clone());
             tintTile.GetData<Color>(temp);
-            tileData.Add(GameEngine.LevelGeneration.TileType.TINTERSECTION, (Color[])temp.Clone());
+            tileData.Add(GameEngine.LevelGeneration.TileType.Tintersection, (Color[])temp.Clone());
             crossTile.GetData<Color>(temp);
-            tileData.Add(GameEngine.LevelGeneration.TileType.XINTERSECTION, (Color[])temp.Clone());
+            tileData.Add(GameEngine.LevelGeneration.TileType.Crossing, (Color[])temp.Clone());
 
 
 
@@ -222,7 +222,7 @@ namespace GamePrototype.GameLogic
             temp.LoadContent(content, graphics);
             temp.Position = new Vector3(-41, 94, 42);
             temp.Scale = new Vector3(1);
-            weaponModels[(int)WeaponType.Colt] = temp;
+            weaponModels[(int)WeaponType.Beretta] = temp;
 
             temp = new ModelNode("WeaponModel");
             temp.Asset = @"models\weapons\minishotgun_x";
@@ -231,7 +231,7 @@ namespace GamePrototype.GameLogic
             temp.Rotation = Quaternion.CreateFromAxisAngle(Vector3.UnitY, -MathHelper.PiOver2) *
                             Quaternion.CreateFromAxisAngle(Vector3.UnitZ, -(MathHelper.Pi / 2 - MathHelper.ToRadians(22.5f)));
             temp.Scale = new Vector3(1.3f);
-            weaponModels[(int)WeaponType.Shotgun] = temp;
+            weaponModels[(int)WeaponType.MiniShotgun] = temp;
 
             temp = new ModelNode("GarandModel");
             temp.Asset = @"models\weapons\rifle_x";
@@ -240,7 +240,7 @@ namespace GamePrototype.GameLogic
             temp.Rotation = Quaternion.CreateFromAxisAngle(Vector3.UnitX, MathHelper.PiOver2) * 
                 Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.Pi);
             temp.Scale = new Vector3(1.3f);
-            weaponModels[(int)WeaponType.Rifle] = temp;
+            weaponModels[(int)WeaponType.Garand] = temp;
 
             temp = new ModelNode("WeaponModel");
             temp.Asset = @"models\weapons\weapon_uzi_x";
@@ -248,13 +248,13 @@ namespace GamePrototype.GameLogic
             temp.Position = new Vector3(-42, 88, 42);
             temp.Rotation = Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.Pi);
             temp.Scale = new Vector3(1.3f);
-            weaponModels[(int)WeaponType.UZI] = temp;
+            weaponModels[(int)WeaponType.Uzi] = temp;
 
             temp = new ModelNode("WeaponModel");
             temp.Asset = @"models\weapons\minigun_x";
             temp.LoadContent(content, graphics);
             temp.Position = new Vector3(0, 35, 48);
-            weaponModels[(int)WeaponType.Gattling] = temp;
+            weaponModels[(int)WeaponType.Minigun] = temp;
 
             for (int i = 0; i < eLength; i++)
             {
@@ -364,7 +364,7 @@ namespace GamePrototype.GameLogic
                 CollisionRay ray = CollisionRay.CreateFromModelInfo(Position, Rotation);
                 Vector2 hitNormal = Vector2.Zero;
 
-                hits = gameWrapper.CollisionSimulator.ShootRay(ray, (Parent as LevelTileNode).Tile, ref hitNormal);
+                hits = gameWrapper.CollisionSimulator.ShootRay(ray, (Parent as LevelTileNode).Tile, out hitNormal);
                 ray.Position = new Vector2(WorldPosition.X, WorldPosition.Z);
                 muzzleFlash.LightPosition = WorldPosition + new Vector3(ray.Direction.X, 2, ray.Direction.Y) * 30;
                 di.UpdatePointLights.Add(muzzleFlash);
@@ -884,9 +884,7 @@ namespace GamePrototype.GameLogic
             Texture2D miniMapTexture = new Texture2D(
                 graphics,
                 textureCountWidth * tileSize,
-                textureCountHeight * tileSize,
-                0,
-                TextureUsage.None,
+                textureCountHeight * tileSize, true,
                 SurfaceFormat.Color);
 
             Color[] miniMapData = new Color[textureCountWidth * tileSize * textureCountHeight * tileSize];
@@ -915,7 +913,7 @@ namespace GamePrototype.GameLogic
             {
                 temp = (Color[])tileData[tile.TileType].Clone();
 
-                if (tile.Rotation != GameEngine.LevelGeneration.Rotation.ZERO_DEGREES)
+                if (tile.Rotation != GameEngine.LevelGeneration.Rotation.Up)
                 {
                     //Copy original to 2d array
                     for (int i = 0; i < tileSize; i++)
@@ -928,9 +926,9 @@ namespace GamePrototype.GameLogic
 
                     //Rotate 
                     int rotationAmount;
-                    if (tile.Rotation == GameEngine.LevelGeneration.Rotation.NINETY_DEGREES)
+                    if (tile.Rotation == GameEngine.LevelGeneration.Rotation.Right)
                         rotationAmount = 1;
-                    else if (tile.Rotation == GameEngine.LevelGeneration.Rotation.ONEEIGHTY_DEGREES)
+                    else if (tile.Rotation == GameEngine.LevelGeneration.Rotation.Down)
                         rotationAmount = 2;
                     else
                         rotationAmount = 3;

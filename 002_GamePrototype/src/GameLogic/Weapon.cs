@@ -8,6 +8,7 @@
 using System;
 
 using GameEngine;
+using ScreenSystem = GameEngine.ScreenSystem;
 using Microsoft.Xna.Framework;
 
 namespace GamePrototype.GameLogic {

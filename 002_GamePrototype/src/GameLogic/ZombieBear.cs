@@ -103,7 +103,7 @@ namespace GamePrototype.GameLogic
             var c1 = new BoundingCircle(me, reach);
             var c2 = new BoundingCircle(other, attackTarget.radius);
             Vector2 nada = Vector2.Zero;
-            if (c2.Intersects(c1, ref nada) )
+            if (c2.Intersects(c1, out nada) )
             {
                 attackTarget.TakeDamage((int)damage, Vector2.Zero);
                 if (this.superFactor == 1.5f)
@@ -200,7 +200,7 @@ namespace GamePrototype.GameLogic
                     var c2 = new BoundingCircle(other, this.CurrentTarget.radius);
                     Vector2 nada = Vector2.Zero;
                     // Check for collisions
-                    if (c2.Intersects(c1, ref nada))
+                    if (c2.Intersects(c1, out nada))
                     {
                         // If this zombie has collided with its target, try damage the target.
                         TryDealDamage(this.CurrentTarget);
@@ -243,7 +243,7 @@ namespace GamePrototype.GameLogic
                     }
                     else if (superFactor > 1)
                     {
-                        gameWrapper.ThrowItemOnFloor(SpawnPointNode.SpawnType.Ammo, "BigAmmo", this);
+                        gameWrapper.ThrowItemOnFloor(SpawnPointNode.SpawnType.BigAmmo, "BigAmmo", this);
                     }
                     // Generate new movement values for death
                     var foo =  this.GenerateValues();

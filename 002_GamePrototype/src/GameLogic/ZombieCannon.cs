@@ -86,7 +86,7 @@ namespace GamePrototype.GameLogic
                 }
                 else
                 {
-                    game.ThrowItemOnFloor(SpawnPointNode.SpawnType.MediumAmmo, "BigAmmo", this);
+                    game.ThrowItemOnFloor(SpawnPointNode.SpawnType.BigAmmo, "BigAmmo", this);
                 }
             }
 
@@ -144,7 +144,7 @@ namespace GamePrototype.GameLogic
             GameEngine.Helpers.CollisionRay collision = new GameEngine.Helpers.CollisionRay(sourcepoint, Util.ToVector2XZ(p.Position) - sourcepoint);
 
             Vector2 collisionPoint = new Vector2(Single.MaxValue);
-            List<ObjectNode> nodes = game.CollisionSimulator.ShootRay(collision, ltn.Tile, ref collisionPoint);
+            List<ObjectNode> nodes = game.CollisionSimulator.ShootRay(collision, ltn.Tile, out collisionPoint);
             return (nodes.Contains(p));
         }
 

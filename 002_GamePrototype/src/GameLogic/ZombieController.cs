@@ -377,8 +377,8 @@ namespace GamePrototype.GameLogic
 				return;
 
         	//Get next spawn point (superpoints get higher priority)
-            SpawnPointNode availablePoint = tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.SUPER);
-            SpawnPointNode availablePoint2 = availablePoint !=null ? availablePoint : tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.ZOMBIE);
+            SpawnPointNode availablePoint = tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.BigZombie);
+            SpawnPointNode availablePoint2 = availablePoint !=null ? availablePoint : tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.Zombie);
 
 			if (availablePoint2 == null) return;
 

@@ -66,7 +66,7 @@ namespace GamePrototype.GUI.Screens
 
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
-            texture = new Texture2D(graphics.GraphicsDevice, 2, 2, 1, TextureUsage.None, SurfaceFormat.Vector4);
+            texture = new Texture2D(graphics.GraphicsDevice, 2, 2, false, SurfaceFormat.Vector4);
             Vector4[] vector = new Vector4[4];
             // Set the four Vector4 values
             for (int i = 0; i < vector.Length; i++)

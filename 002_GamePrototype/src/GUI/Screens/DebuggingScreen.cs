@@ -60,11 +60,11 @@ namespace GamePrototype.GUI.Screens
             int backBufferHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
 
             colorRT = new RenderTarget2D(
-                GraphicsDevice, backBufferWidth, backBufferHeight, 1, SurfaceFormat.Color);
+                GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24);
             normalRT = new RenderTarget2D(
-                GraphicsDevice, backBufferWidth, backBufferHeight, 1, SurfaceFormat.Color);
+                GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24);
             depthRT = new RenderTarget2D(
-                GraphicsDevice, backBufferWidth, backBufferHeight, 1, SurfaceFormat.Single);
+                GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Single, DepthFormat.Depth24);
 
             clearBufferEffect = content.Load<Effect>("EngineFx/ClearGBuffer");
 
@@ -87,14 +87,14 @@ namespace GamePrototype.GUI.Screens
                 Vector3.Up,
                 GraphicsDevice.Viewport,
                 1.0f, 10000.0f,
-                CameraMode.Free);
+                CameraMode.Perspective);
 
             di.GraphicsDevice = GraphicsDevice;
 
             directionalLightEffect = content.Load<Effect>("EngineFx/DirectionalLight");
 
             lightRT = new RenderTarget2D(
-                GraphicsDevice, backBufferWidth, backBufferHeight, 1, SurfaceFormat.Color);
+                GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24);
 
             finalCombineEffect = content.Load<Effect>("EngineFx/CombineFinal");
 

@@ -43,7 +43,7 @@ namespace GamePrototype.GUI.Screens
 
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
-            texture = new Texture2D(graphics.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            texture = new Texture2D(graphics.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             texture.SetData(new[] { Vector4.One });
         }
 

@@ -39,7 +39,7 @@ namespace GamePrototype.GUI.Screens
 
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
-            tile = new Texture2D(graphics.GraphicsDevice, 3*scale, 3*scale, 1, 0, SurfaceFormat.Vector4);
+            tile = new Texture2D(graphics.GraphicsDevice, 3*scale, 3*scale, false, SurfaceFormat.Vector4);
             Vector4[] pixels = new Vector4[3 * scale* (3 * scale)];
             for (int i = 0; i < pixels.Length; i++)
             {
@@ -47,7 +47,7 @@ namespace GamePrototype.GUI.Screens
             }
             tile.SetData<Vector4>(pixels);
 
-            edge = new Texture2D(graphics.GraphicsDevice, scale, scale, 1, 0, SurfaceFormat.Vector4);
+            edge = new Texture2D(graphics.GraphicsDevice, scale, scale, false, SurfaceFormat.Vector4);
             Vector4[] pixels2 = new Vector4[scale * scale];
             for (int i = 0; i < pixels2.Length; i++)
             {
@@ -123,19 +123,19 @@ namespace GamePrototype.GUI.Screens
 
 #region Walls
                         // teken muren
-                        if (theLevel[x, y].TopEdge == EdgeState.Wall)
+                        if (theLevel[x, y].TopEdge == EdgeState.Edge)
                         {
                             spriteBatch.Draw(edge, new Vector2(xStart + scale * (x * 3 + 1), yStart + scale * (y * 3)), Color.Blue);
                         }
-                        if (theLevel[x, y].RightEdge == EdgeState.Wall)
+                        if (theLevel[x, y].RightEdge == EdgeState.Edge)
                         {
                             spriteBatch.Draw(edge, new Vector2(xStart + scale * (x * 3 + 2), yStart + scale * (y * 3 + 1)), Color.Blue);
                         }
-                        if (theLevel[x, y].BottomEdge == EdgeState.Wall)
+                        if (theLevel[x, y].BottomEdge == EdgeState.Edge)
                         {
                             spriteBatch.Draw(edge, new Vector2(xStart + scale * (x * 3 + 1), yStart + scale * (y * 3 + 2)), Color.Blue);
                         }
-                        if (theLevel[x, y].LeftEdge == EdgeState.Wall)
+                        if (theLevel[x, y].LeftEdge == EdgeState.Edge)
                         {
                             spriteBatch.Draw(edge, new Vector2(xStart + scale * (x * 3), yStart + scale * (y * 3 + 1)), Color.Blue);
                         }
@@ -143,23 +143,23 @@ namespace GamePrototype.GUI.Screens
 
                         switch (theLevel[x, y].TileType)
                         {
-                            case TileType.One:
+                            case TileType.End:
                                 edgecount+=1;
                                 tileTypeCounter[0]++;
                                 break;
-                            case TileType.Two:
+                            case TileType.Hallway:
                                 edgecount += 2;
                                 tileTypeCounter[1]++;
                                 break;
-                            case TileType.Three:
+                            case TileType.Corner:
                                 edgecount += 2;
                                 tileTypeCounter[2]++;
                                 break;
-                            case TileType.Four:
+                            case TileType.Tintersection:
                                 edgecount += 3;
                                 tileTypeCounter[3]++;
                                 break;
-                            case TileType.Five:
+                            case TileType.Crossing:
                                 edgecount += 4;
                                 tileTypeCounter[4]++;
                                 break;

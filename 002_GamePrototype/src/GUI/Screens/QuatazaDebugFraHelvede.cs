@@ -43,7 +43,7 @@ namespace GamePrototype.GUI.Screens
             graphics.ApplyChanges();
 
             sandstone = content.Load<Model>("models/Sandstone/sandstone");
-            camera = new OrthoOrbitCamera((float)Math.PI / 4.0f, new Vector3(600, 300, 600), Vector3.Zero, Vector3.Up, graphics.GraphicsDevice.Viewport, 1.0f, 100000f, CameraMode.Legacy);
+            camera = new OrthoOrbitCamera((float)Math.PI / 4.0f, new Vector3(600, 300, 600), Vector3.Zero, Vector3.Up, graphics.GraphicsDevice.Viewport, 1.0f, 100000f, CameraMode.Perspective);
             InitPointDrawer(graphics.GraphicsDevice);
         }
 
@@ -54,14 +54,14 @@ namespace GamePrototype.GUI.Screens
 
         private void InitPointDrawer(GraphicsDevice graphics)
         {
-            vertexDeclaration = new VertexDeclaration(graphics, VertexPositionColor.VertexElements);
-            basicEffect = new BasicEffect(graphics, null);
+            vertexDeclaration = new VertexDeclaration(VertexPositionColor.VertexElements);
+            basicEffect = new BasicEffect(graphics);
             basicEffect.Texture = content.Load<Texture2D>(@"enginefx\trace");
             basicEffect.TextureEnabled = true;
             pointList = new VertexPositionColor[(int)(PARTICLE_COUNT * 3)];
             q = Quad.GenerateXZ(graphics,100,0, Vector2.Zero, Vector2.Zero, Vector4.One);
             SetupPoints();
-            vertexBuffer = new VertexBuffer(graphics, VertexPositionColor.SizeInBytes * pointList.Length, BufferUsage.None);
+            vertexBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), pointList.Length, BufferUsage.None);
             vertexBuffer.SetData(pointList);
         }
         public override void Update(GameTime gameTime)

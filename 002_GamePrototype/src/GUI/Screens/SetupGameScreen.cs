@@ -106,7 +106,7 @@ namespace GamePrototype.GUI.Screens
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
             // Create a texture needed for drawing
-            texture = new Texture2D(graphics.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Vector4);
+            texture = new Texture2D(graphics.GraphicsDevice, 1, 1, false, SurfaceFormat.Vector4);
             texture.SetData(new Vector4[] { Vector4.One });
         }
 

@@ -131,8 +131,8 @@ namespace GamePrototype.GUI.Screens
                 levelGenerator.PointsOfInterest[i].IsPointOfInterest = false;
                 levelGenerator.PointsOfInterest.RemoveAt(i);
             }
-            levelGenerator.PointsOfInterest[0].SpecialType = SpecialTileNodeType.Player;
-            levelGenerator.PointsOfInterest[2].SpecialType = SpecialTileNodeType.Exit;
+            levelGenerator.PointsOfInterest[0].SpecialType = SpecialTileNodeType.Start;
+            levelGenerator.PointsOfInterest[2].SpecialType = SpecialTileNodeType.End;
         }
 
         public static void LoadTileset(ContentManager content)
@@ -153,7 +153,7 @@ namespace GamePrototype.GUI.Screens
         #region General Functions
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
-            texture = new Texture2D(graphics.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Vector4);
+            texture = new Texture2D(graphics.GraphicsDevice, 1, 1, false, SurfaceFormat.Vector4);
             texture.SetData(new Vector4[] { Vector4.One });
         }
 
