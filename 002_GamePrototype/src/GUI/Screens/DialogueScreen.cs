@@ -44,7 +44,7 @@ namespace GamePrototype.GUI.Screens
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
             texture = new Texture2D(graphics.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
-            texture.SetData(new[] { Vector4.One });
+            texture.SetData(new[] { Color.White });
         }
 
         public override void Initialize(GraphicsDevice graphics)
