@@ -37,6 +37,10 @@ namespace GamePrototype
                         s.Write(ex.Message);
                         s.Write(ex.StackTrace);
                     }
+                    using (CrashDebugGame crash = new CrashDebugGame(ex))
+                    {
+                        crash.Run();
+                    }
                 }
             }
 

@@ -43,6 +43,7 @@ namespace GamePrototype.GUI.Screens
 
         public override void LoadContent(GraphicsDeviceManager graphics)
         {
+            StatusScreen.LoadTileset(content);
             List<SceneNode> roomNodes = TilesetManager.LoadRandomTile(TileType.Hallway);
 
             foreach (var node in roomNodes)

@@ -45,6 +45,7 @@ namespace GamePrototype.GUI.Screens
             sandstone = content.Load<Model>("models/Sandstone/sandstone");
             camera = new OrthoOrbitCamera((float)Math.PI / 4.0f, new Vector3(600, 300, 600), Vector3.Zero, Vector3.Up, graphics.GraphicsDevice.Viewport, 1.0f, 100000f, CameraMode.Perspective);
             InitPointDrawer(graphics.GraphicsDevice);
+            bloodEmitter.Load(content, graphics.GraphicsDevice);
         }
 
         public override void Initialize(GraphicsDevice graphics)
