@@ -177,6 +177,7 @@ namespace GamePrototype.GUI.Screens
                     joinedPlayers.Contains(ControllerType.Keyboard2))
                 {
                     StartGame();
+                    return;
                 }
             }
 
