@@ -22,13 +22,18 @@ namespace GameTests
 
         public Game1 Game { get; private set; }
         public ScreenController Screens { get; private set; }
-        public bool Exited { get; private set; }
+        /// <summary>
+        /// Whether the game was asked to exit.
+        /// </summary>
+        public bool Exited
+        {
+            get { return (bool)typeof(Game).GetField("_shouldExit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game); }
+        }
         private readonly GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0));
 
         public GameHarness(params string[] args)
         {
             Game = new Game1(args.Length > 0, args);
-            Game.Exiting += (s, e) => Exited = true;
             Game.RunOneFrame();
             Screens = (ScreenController)typeof(Game1).GetField("screenController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
         }

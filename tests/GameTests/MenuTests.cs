@@ -35,8 +35,7 @@ namespace GameTests
                 h.Keys(Keys.Enter);
                 Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
                 Assert.False(h.Exited);
-                h.Keys(Keys.Up, Keys.Enter, Keys.Up, Keys.Enter);
-                h.Game.RunOneFrame();
+                h.Keys(Keys.Escape, Keys.Up, Keys.Enter);
                 Assert.True(h.Exited);
             }
         }
@@ -54,7 +53,7 @@ namespace GameTests
                     h.Keys(Keys.Enter, Keys.Q);
                     // Layout 1, Turn Right takes Left, which Turn Left then loses for a free letter.
                     h.Keys(Keys.Down, Keys.Enter, Keys.Left);
-                    PlayerControl controls = ((ConfigureControlsScreen)h.Screens.GetScreen("ConfigureControlsScreen")).GetControls();
+                    PlayerControl controls = (PlayerControl)Field(h.Screens.GetScreen("ConfigureControlsScreen"), "playerControl");
                     Assert.Equal(Keys.Q, controls.Controls[0, 0]);
                     Assert.Equal(Keys.Left, controls.Controls[0, 1]);
                     Assert.NotEqual(Keys.Left, controls.Controls[0, 3]);
@@ -72,8 +71,7 @@ namespace GameTests
                     Assert.Equal(new[] { "DialogueScreen" }, h.Active);
                     h.Keys(Keys.Down, Keys.Enter);
                     Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
-                    h.Keys(Keys.Enter);
-                    Assert.Equal(Keys.Q, controls.Controls[0, 0]);
+                    Assert.Equal(Keys.Q, ((ConfigureControlsScreen)h.Screens.GetScreen("ConfigureControlsScreen")).GetControls().Controls[0, 0]);
                 }
             }
             finally
