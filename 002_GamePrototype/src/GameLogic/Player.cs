@@ -112,6 +112,7 @@ namespace GamePrototype.GameLogic
         private Keys[,] controls;
         private int playerNumber;
         public Vector3 Direction;
+        private int emptyWeaponsSkipped;
         private int traceCount;
         private float acceleration;
 
@@ -291,12 +292,12 @@ namespace GamePrototype.GameLogic
                 if (CurrentWeapon.AmmoType == AmmoType.Light)
                 {
                     if (ammoStats[(int)AmmoType.Light] == 0)
-                        ChangeWeapon();
+                        SkipEmptyWeapon();
                 }
                 else
                 {
                     if (ammoStats[(int)AmmoType.Heavy] == 0)
-                        ChangeWeapon();
+                        SkipEmptyWeapon();
                 }
             }
         }
@@ -455,6 +456,17 @@ namespace GamePrototype.GameLogic
             GameStatistics.CommonStats.DamageFromZombies += damage;
             currentHealth -= damage;
             damageTaken += damage / 2;
+        }
+
+        /// <summary>
+        /// Changes from a weapon with no ammunition left, trying each slot once, so that it stops
+        /// when no weapon has any ammunition.
+        /// </summary>
+        private void SkipEmptyWeapon()
+        {
+            if (++emptyWeaponsSkipped < MAX_WEAPONS)
+                ChangeWeapon();
+            emptyWeaponsSkipped = 0;
         }
 
         public void ChangeWeapon()

@@ -186,7 +186,7 @@ namespace GamePrototype.GameLogic
                             if (l > currentLength)
                             {
                                 //Save as current best angle
-                                bestDirection = r.Position + r.Direction * currentLength;
+                                bestDirection = r.Position + r.Direction * l;
                                 currentLength = l;
                             }
                         }

@@ -51,6 +51,8 @@ namespace GamePrototype.GUI.Screens
 
                     gameWrapper.Dispose();
                     AudioManager.PlayMusic(Game1.MUSIC_MENU);
+                    ds.DialogueResult = "";
+                    return;
                 }
                 ds.DialogueResult = "";
             }
