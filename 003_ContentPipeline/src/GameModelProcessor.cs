@@ -114,20 +114,22 @@ namespace ContentPipeline
             if (string.IsNullOrEmpty(ModelEffect))
                 return base.ConvertMaterial(material, context);
             EffectMaterialContent effectMaterial = new EffectMaterialContent();
-            effectMaterial.Effect = new ExternalReference<EffectContent>(Path.GetFullPath(ModelEffect));
+            effectMaterial.Effect = new ExternalReference<EffectContent>(Path.Combine(context.ProjectDirectory, ModelEffect));
             return context.Convert<MaterialContent, MaterialContent>(effectMaterial, new GameMaterialProcessor());
         }
     }
 
     /// <summary>
-    /// Builds a material's effect with the GLSL effect importer and processor (stubs/EffectPipeline).
+    /// Builds a material's effect with the GLSL effect importer and processor (stubs/EffectPipeline),
+    /// as the asset Effects/NAME: without a name it would land beside a path relative to the content folder.
     /// </summary>
     [ContentProcessor(DisplayName = "Game Material Processor")]
     public class GameMaterialProcessor : MaterialProcessor
     {
         protected override ExternalReference<CompiledEffectContent> BuildEffect(ExternalReference<EffectContent> effect, ContentProcessorContext context)
         {
-            return context.BuildAsset<EffectContent, CompiledEffectContent>(effect, "GlslEffectProcessor", null, "GlslEffectImporter", null);
+            return context.BuildAsset<EffectContent, CompiledEffectContent>(effect, "GlslEffectProcessor", null, "GlslEffectImporter",
+                "Effects/" + Path.GetFileNameWithoutExtension(effect.Filename));
         }
     }
 }
