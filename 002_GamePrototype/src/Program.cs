@@ -24,11 +24,9 @@ namespace GamePrototype
             else
             {
                 try
-                {              
-                    using (Game1 game = new Game1(args.Length > 0, args))
-                    {
-                        game.Run();
-                    }
+                {
+                    // Left undisposed: MonoGame can't run the crash screen's game after one was disposed.
+                    new Game1(args.Length > 0, args).Run();
                 }
                 catch (Exception ex)
                 {

@@ -43,7 +43,7 @@ namespace GameEngine.Physics
         {
             int count = SetupPoints(ps, color, di, intensity);
 
-            if (count > 0)
+            if (count > 1)
             {
                 di.GraphicsDevice.VertexDeclaration = decl;
                 di.GraphicsDevice.RenderState.PointSize = ((float)Util.Random.NextDouble() * (maxSize - minSize) + (minSize));
