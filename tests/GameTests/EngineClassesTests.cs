@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using System.Xml;
+using System;
+using GameEngine.Cameras;
 using GameEngine.Helpers;
 using GameEngine.Xml;
 using GamePrototype;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace GameTests
@@ -64,6 +67,30 @@ namespace GameTests
             Assert.Equal(new Vector2(3.25f, -4), XmlHelper.ParseVector2(XmlHelper.CreateElement("Point", new Vector2(3.25f, -4), doc)));
             element.SetAttribute("Color", "1 2 3");
             Assert.Throws<System.FormatException>(() => XmlHelper.ParseVector4(element.Attributes["Color"]));
+        }
+
+        [Fact]
+        public void ChaseCameraSpringsBehindTheChasedObjectAndRenewsItsFrustum()
+        {
+            Viewport viewport = new Viewport(0, 0, 640, 480);
+            ChaseCamera camera = new ChaseCamera(MathHelper.PiOver2, Vector3.Zero, Vector3.Zero, Vector3.Up, viewport, 1, 2000, Vector3.Zero, Vector3.UnitX);
+            camera.DesiredPositionOffset = new Vector3(0, 260, 100);
+            camera.Stiffness = 3000;
+            camera.Reset();
+            // Facing +X, "behind" is -X.
+            Assert.Equal(new Vector3(-100, 260, 0), camera.Position);
+            Assert.Equal(ContainmentType.Contains, camera.Frustrum.Contains(Vector3.Zero));
+
+            camera.ChasePosition = new Vector3(400, 0, 0);
+            GameTime step = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0));
+            camera.UpdateCamera(step);
+            float first = camera.Position.X;
+            Assert.InRange(first, -99.9f, 300);
+            for (int i = 0; i < 600; i++)
+                camera.UpdateCamera(step);
+            Assert.Equal(300, camera.Position.X, 1);
+            Assert.Equal(ContainmentType.Contains, camera.Frustrum.Contains(new Vector3(400, 0, 0)));
+            Assert.Equal(640f / 480f, camera.Projection.M22 / camera.Projection.M11, 3);
         }
     }
 }

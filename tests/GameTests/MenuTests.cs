@@ -94,5 +94,44 @@ namespace GameTests
                 Assert.Equal(800, h.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
             }
         }
+
+        [Fact]
+        public void GameSetupAsksTheDifficultyJoinsPlayersAndStartsTheBriefing()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                h.Keys(Keys.Enter);
+                Assert.Equal(new[] { "DialogueScreen" }, h.Active);
+                h.Keys(Keys.Down, Keys.Enter, Keys.LeftControl, Keys.W);
+                SetupGameScreen setup = (SetupGameScreen)h.Screens.GetScreen("SetupGameScreen");
+                Assert.Equal(2, ((System.Collections.IList)Field(setup, "joinedPlayers")).Count);
+                Assert.Equal(1, (int)Field(setup, "difficultySelection"));
+                h.Keys(Keys.Escape);
+                Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
+                Assert.Empty((System.Collections.IList)Field(setup, "joinedPlayers"));
+
+                // Enter joins the first keyboard player, a second Enter starts the game.
+                h.Keys(Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter);
+                Assert.Equal(new[] { "StatusScreen" }, h.Active);
+                StatusScreen status = (StatusScreen)h.Screens.GetScreen("StatusScreen");
+                Assert.Equal(1, status.PlayerCount);
+                // The dialog opens on the last choice (Hard); difficulty levels count from 1.
+                Assert.Equal(2, status.Difficulty);
+                Assert.Empty((System.Collections.IList)Field(setup, "joinedPlayers"));
+            }
+        }
+
+        [Theory]
+        [InlineData("quataza", "QuatazaDebugFraHelvede")]
+        [InlineData("gartero", "GarteroDebug")]
+        [InlineData("sandbox", "DebuggingScreen")]
+        public void EachDebugStartShowsItsScreen(string argument, string screen)
+        {
+            using (GameHarness h = new GameHarness(argument))
+            {
+                Assert.Equal(new[] { screen }, h.Active);
+                h.Game.RunOneFrame();
+            }
+        }
     }
 }
