@@ -4,6 +4,7 @@ using GamePrototype;
 using GamePrototype.GUI;
 using GamePrototype.GUI.Screens;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 namespace GameTests
@@ -26,6 +27,7 @@ namespace GameTests
             using (GameHarness h = new GameHarness())
             {
                 Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
+                Assert.Equal(MediaState.Playing, MediaPlayer.State);
                 h.Keys(Keys.Down, Keys.Down, Keys.Enter);
                 Assert.Equal(new[] { "ConfigureGraphicsOptionsScreen" }, h.Active);
                 h.Keys(Keys.Escape, Keys.Up, Keys.Enter);
