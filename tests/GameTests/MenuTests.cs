@@ -94,6 +94,9 @@ namespace GameTests
                 Assert.False(h.Game.FullScreen);
                 Assert.Equal(2, h.Game.ScreenResolution);
                 Assert.Equal(800, h.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
+                // Leaving with a change not applied asks first.
+                h.Keys(Keys.Up, Keys.Up, Keys.Enter, Keys.Escape);
+                Assert.Equal(new[] { "DialogueScreen" }, h.Active);
             }
         }
 
