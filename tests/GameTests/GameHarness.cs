@@ -4,7 +4,9 @@ using System.Linq;
 using System.Reflection;
 using GameEngine.ScreenSystem;
 using GamePrototype;
+using GamePrototype.GameLogic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -67,9 +69,62 @@ namespace GameTests
                 Press(key);
         }
 
+        /// <summary>
+        /// Holds the keys down for the given number of frames, each updated and drawn, then releases them for one frame.
+        /// </summary>
+        public void Hold(int frames, params Keys[] keys)
+        {
+            for (int i = 0; i <= frames; i++)
+            {
+                last.SetValue(null, current.GetValue(null));
+                current.SetValue(null, new KeyboardState(i < frames ? keys : new Keys[0]));
+                Screens.Update(time);
+                Screens.Draw(time, Game.GraphicsDevice, (SpriteBatch)Field(Game, "spriteBatch"), (SpriteFont)Field(Game, "spriteFont"));
+            }
+        }
+
+        /// <summary>
+        /// Starts a new game on Normal, joins with the given keys and plays past the briefing into the level.
+        /// </summary>
+        public GameWrapper StartLevel(params Keys[] join)
+        {
+            Keys(Microsoft.Xna.Framework.Input.Keys.Enter, Microsoft.Xna.Framework.Input.Keys.Enter);
+            Keys(join);
+            Keys(Microsoft.Xna.Framework.Input.Keys.Enter);
+            return Continue();
+        }
+
+        /// <summary>
+        /// Presses Enter on the briefing and draws the loading message, which starts the level; plays its first frame.
+        /// </summary>
+        public GameWrapper Continue()
+        {
+            Keys(Microsoft.Xna.Framework.Input.Keys.Enter);
+            Hold(2);
+            return (GameWrapper)Field(Screens.GetScreen("InGameScreen"), "gameWrapper");
+        }
+
+        public static object Field(object o, string name)
+        {
+            for (Type t = o.GetType(); ; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (f != null)
+                    return f.GetValue(o);
+            }
+        }
+
         public void Dispose()
         {
+            // The level's render targets go on this thread, not in a finalizer; reading a pixel back waits for the
+            // software rasterizer to finish, which closing the display while it draws can deadlock.
+            if (Screens.Screens.ContainsKey("InGameScreen"))
+                ((GameWrapper)Field(Screens.GetScreen("InGameScreen"), "gameWrapper"))?.Dispose();
+            Game.GraphicsDevice.GetBackBufferData(new Rectangle(0, 0, 1, 1), new Color[1], 0, 1);
             Game.Dispose();
+            // Each test starts the program anew: forget the sounds of the content just unloaded.
+            AudioManager.SoundEffects.Clear();
+            AudioManager.Music.Clear();
         }
     }
 }

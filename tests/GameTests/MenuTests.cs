@@ -16,11 +16,6 @@ namespace GameTests
             get { return Path.Combine(Path.GetDirectoryName(typeof(Game1).Assembly.Location), "Gameconfig.dat"); }
         }
 
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
         [Fact]
         public void MainMenuOpensEachItemAndExitAsksFirst()
         {
@@ -55,7 +50,7 @@ namespace GameTests
                     h.Keys(Keys.Enter, Keys.Q);
                     // Layout 1, Turn Right takes Left, which Turn Left then loses for a free letter.
                     h.Keys(Keys.Down, Keys.Enter, Keys.Left);
-                    PlayerControl controls = (PlayerControl)Field(h.Screens.GetScreen("ConfigureControlsScreen"), "playerControl");
+                    PlayerControl controls = (PlayerControl)GameHarness.Field(h.Screens.GetScreen("ConfigureControlsScreen"), "playerControl");
                     Assert.Equal(Keys.Q, controls.Controls[0, 0]);
                     Assert.Equal(Keys.Left, controls.Controls[0, 1]);
                     Assert.NotEqual(Keys.Left, controls.Controls[0, 3]);
@@ -109,11 +104,11 @@ namespace GameTests
                 Assert.Equal(new[] { "DialogueScreen" }, h.Active);
                 h.Keys(Keys.Down, Keys.Enter, Keys.LeftControl, Keys.W);
                 SetupGameScreen setup = (SetupGameScreen)h.Screens.GetScreen("SetupGameScreen");
-                Assert.Equal(2, ((System.Collections.IList)Field(setup, "joinedPlayers")).Count);
-                Assert.Equal(1, (int)Field(setup, "difficultySelection"));
+                Assert.Equal(2, ((System.Collections.IList)GameHarness.Field(setup, "joinedPlayers")).Count);
+                Assert.Equal(1, (int)GameHarness.Field(setup, "difficultySelection"));
                 h.Keys(Keys.Escape);
                 Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
-                Assert.Empty((System.Collections.IList)Field(setup, "joinedPlayers"));
+                Assert.Empty((System.Collections.IList)GameHarness.Field(setup, "joinedPlayers"));
 
                 // Enter joins the first keyboard player, a second Enter starts the game.
                 h.Keys(Keys.Enter, Keys.Enter, Keys.Enter, Keys.Enter);
@@ -122,7 +117,7 @@ namespace GameTests
                 Assert.Equal(1, status.PlayerCount);
                 // The dialog opens on the last choice (Hard); difficulty levels count from 1.
                 Assert.Equal(2, status.Difficulty);
-                Assert.Empty((System.Collections.IList)Field(setup, "joinedPlayers"));
+                Assert.Empty((System.Collections.IList)GameHarness.Field(setup, "joinedPlayers"));
             }
         }
 

@@ -552,9 +552,9 @@ namespace GamePrototype.GameLogic
 
                 #region Run intro cinematic
 
-                // runIntroAnimation is shared by all players, so this call repeats once per player
-                // and the shared intro timer advances by the frame time once per player each step.
-                if (this.runIntroAnimation)
+                // runIntroAnimation and its timer are shared by all players, so only the first
+                // player's pass advances the intro, once per step whatever the player count.
+                if (this.runIntroAnimation && i == 0)
                 {
                     RunIntroAnimation(gameTime, cameras[i]);
                 }

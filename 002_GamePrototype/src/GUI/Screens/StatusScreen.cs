@@ -170,7 +170,7 @@ namespace GamePrototype.GUI.Screens
                 controller.SetActiveScreen("MainMenuScreen");
             }
 
-            if ((InputState.KeyPressed(Keys.Enter) && InputState.IsKeyUp(Keys.LeftAlt)) || InputState.ButtonPressedOnAnyGamePad(Buttons.Start))
+            if (((InputState.KeyPressed(Keys.Enter) && InputState.IsKeyUp(Keys.LeftAlt)) || InputState.ButtonPressedOnAnyGamePad(Buttons.Start)) && CurrentLevel < NUMBER_OF_LEVELS)
             {
                 showLoading = true; //trigger loading screen to load before game
             }

@@ -1,0 +1,292 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using GameEngine;
+using GameEngine.Cameras;
+using GameEngine.LevelGeneration;
+using GameEngine.Xml;
+using GamePrototype.GameLogic;
+using GamePrototype.GUI.Screens;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace GameTests
+{
+    public class PlayTests
+    {
+        private static LevelTileNode Tile(ObjectNode node) { return (LevelTileNode)node.Parent; }
+
+        /// <summary>
+        /// The way out of a dead-end tile, towards its one neighbour.
+        /// </summary>
+        private static Vector3 Opening(LevelTileNode tile)
+        {
+            LevelTile t = tile.Tile;
+            if (t.LeftEdge == EdgeState.Edge) return -Vector3.UnitX;
+            if (t.RightEdge == EdgeState.Edge) return Vector3.UnitX;
+            return t.TopEdge == EdgeState.Edge ? -Vector3.UnitZ : Vector3.UnitZ;
+        }
+
+        /// <summary>
+        /// Turns the player with the given keys until it faces the direction (half a turn a second, 3 degrees a frame).
+        /// </summary>
+        private static void Face(GameHarness h, Player p, Vector3 way, Keys left, Keys right)
+        {
+            float angle = MathHelper.WrapAngle((float)(Math.Atan2(-way.Z, way.X) - Math.Atan2(-p.Direction.Z, p.Direction.X)));
+            int frames = (int)Math.Round(Math.Abs(angle) / (MathHelper.Pi / 60));
+            if (frames > 0)
+                h.Hold(frames, angle > 0 ? left : right);
+            Assert.True(Vector3.Dot(p.Direction, way) > 0.99f);
+        }
+
+        /// <summary>
+        /// Moves a node into a tile as the game moves nodes between tiles.
+        /// </summary>
+        private static void Place(DynamicCircleNode node, LevelTileNode tile, Vector3 position)
+        {
+            Tile(node).RemoveDynamicNode(node);
+            tile.AddDynamicNode(node);
+            node.Position = node.LastPosition = position;
+        }
+
+        /// <summary>
+        /// Sends every zombie back to the pool and holds off new ones, for the jobs that are not about zombies.
+        /// </summary>
+        private static GameWrapper NoZombies(GameWrapper g, Enemy keep = null)
+        {
+            foreach (Enemy e in ((Enemy[])GameHarness.Field(g.enemyController, "enemyPool")).Where(e => e.IsInUse && e != keep))
+                g.enemyController.DespawnEnemy(e);
+            typeof(ZombieController).GetField("toNextSpawn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g.enemyController, int.MaxValue);
+            return g;
+        }
+
+        [Fact]
+        public void TheArrowKeysTurnAndDriveThePlayerWallsStopItAndItDrivesIntoTheNextTile()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = NoZombies(h.StartLevel(Keys.LeftControl));
+                Player p = g.Players[0];
+                LevelTileNode start = Tile(p);
+                Vector3 way = Opening(start);
+                Place(p, start, Vector3.Zero);
+                // Driving away from the opening: the wall stops the player.
+                Face(h, p, -way, Keys.Left, Keys.Right);
+                h.Hold(50, Keys.Up);
+                Vector3 stopped = p.Position;
+                h.Hold(10, Keys.Up);
+                Assert.Same(start, Tile(p));
+                Assert.True(Vector3.Distance(stopped, p.Position) < 1);
+                // Backing out through the opening into the next tile.
+                h.Hold(150, Keys.Down);
+                Assert.NotSame(start, Tile(p));
+                Assert.False(Tile(p).IsEmpty);
+            }
+        }
+
+        [Fact]
+        public void TwoPlayersJoinWithBothLayoutsAndPlaySideBySide()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = NoZombies(h.StartLevel(Keys.LeftControl, Keys.W));
+                Assert.Equal(2, g.Players.Length);
+                int width = h.Game.GraphicsDevice.Viewport.Width;
+                Assert.All((ChaseCamera[])GameHarness.Field(g, "cameras"), c => Assert.Equal(width / 2, c.Viewport.Width));
+                Player one = g.Players[0], two = g.Players[1];
+                // Layout 2 turns and drives only the second player.
+                Vector3 at = one.Position, way = Vector3.Transform(two.Direction, Matrix.CreateRotationY(MathHelper.PiOver2));
+                Face(h, two, way, Keys.NumPad4, Keys.NumPad6);
+                Face(h, two, -way, Keys.NumPad4, Keys.NumPad6);
+                Vector3 from = two.Position;
+                h.Hold(20, Keys.NumPad5);
+                Assert.True(Vector3.Dot(two.Position - from, two.Direction) < -50);
+                h.Hold(20, Keys.NumPad8);
+                Assert.Equal(at, one.Position);
+                // The 3.5 s intro lasts as long for two players as for one.
+                Assert.True((bool)GameHarness.Field(g, "runIntroAnimation"));
+                h.Hold(120);
+                Assert.False((bool)GameHarness.Field(g, "runIntroAnimation"));
+            }
+        }
+
+        [Fact]
+        public void FiringReloadingSwitchingAndPickingUpWeaponsAmmunitionAndHealth()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = NoZombies(h.StartLevel(Keys.LeftControl));
+                Player p = g.Players[0];
+                Weapon beretta = p.CurrentWeapon;
+                Place(p, Tile(p), Vector3.Zero);
+                Face(h, p, -Opening(Tile(p)), Keys.Left, Keys.Right);
+                for (int i = 0; i < 4; i++)
+                    h.Hold(3, Keys.LeftControl);
+                // Every fifth shot draws a tracer; a wall hit throws sparks.
+                h.Hold(1, Keys.LeftControl);
+                Assert.Equal(7, beretta.AmmoInClip);
+                Assert.NotEmpty(g.tracer.ActiveParticles);
+                Assert.NotEmpty(g.fragments.ActiveParticles);
+                h.Hold(1, Keys.R);
+                Assert.True(beretta.IsReloading);
+                Assert.Equal(14, p.GetAmmoCount(AmmoType.Light));
+                h.Hold(120);
+                Assert.Equal(12, beretta.AmmoInClip);
+                // A rifle on the floor is taken by walking over it; Shift switches between the two.
+                g.ThrowItemOnFloor(SpawnPointNode.SpawnType.Weapon, WeaponFactory.GetWeapon(WeaponType.M4), p);
+                h.Hold(1);
+                Assert.Equal(WeaponType.M4, p.CurrentWeapon.Type);
+                h.Hold(1, Keys.LeftShift);
+                Assert.Same(beretta, p.CurrentWeapon);
+                // A second small weapon needs Space and swaps out the pistol, which lands on the floor.
+                g.ThrowItemOnFloor(SpawnPointNode.SpawnType.Weapon, WeaponFactory.GetWeapon(WeaponType.Uzi), p);
+                h.Hold(1);
+                Assert.Same(beretta, p.CurrentWeapon);
+                h.Hold(2, Keys.Space);
+                Assert.Equal(WeaponType.Uzi, p.CurrentWeapon.Type);
+                Assert.Contains(Tile(p).SpawnPoints, s => s.Name.Contains("thrownSpawnPoint") && s.SpawnPointType == SpawnPointNode.SpawnType.Weapon);
+                // Ammunition and medpacks.
+                g.ThrowItemOnFloor(SpawnPointNode.SpawnType.Ammunition, "Ammo", p);
+                SpawnPointNode ammo = Tile(p).SpawnPoints.Last();
+                Face(h, p, Vector3.Normalize(ammo.Position - p.Position), Keys.Left, Keys.Right);
+                h.Hold(12, Keys.Up);
+                Assert.Equal(15, p.GetAmmoCount(AmmoType.Light));
+                p.TakeDamage(30, Vector2.Zero);
+                SpawnPointNode medpack = new SpawnPointNode("medpack") { SpawnPointType = SpawnPointNode.SpawnType.Health, ItemIntValue = 20, radius = 35 };
+                medpack.Position = p.Position;
+                Tile(p).AddSpawnPointNode(medpack);
+                h.Hold(1);
+                Assert.Equal(90, p.CurrentHealth);
+            }
+        }
+
+        [Fact]
+        public void ZombiesSpawnAwayFromTheStartBiteThePlayerAndDieShotLeavingBlood()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = h.StartLevel(Keys.LeftControl);
+                Player p = g.Players[0];
+                LevelTileNode start = Tile(p);
+                Enemy[] zombies = ((Enemy[])GameHarness.Field(g.enemyController, "enemyPool")).Where(e => e.IsInUse).ToArray();
+                Assert.NotEmpty(zombies);
+                Assert.DoesNotContain(zombies, z => Tile(z) == start);
+                ZombieBear bear = zombies.OfType<ZombieBear>().First(z => z.superFactor == 1);
+                // Big zombies drop a rifle half of the time.
+                Assert.Contains(zombies.OfType<ZombieBear>().Where(z => z != bear).Take(15), big =>
+                {
+                    big.SetSuper(1.5f);
+                    big.TakeDamage(1000, 0, false, Vector2.UnitX);
+                    h.Hold(0);
+                    return Tile(big).SpawnPoints.Any(s => s.SpawnPointType == SpawnPointNode.SpawnType.Weapon && s.Name.EndsWith("From" + big.Name));
+                });
+                // A single zombie heading at the player from the opening walks up and bites.
+                NoZombies(g, bear);
+                Vector3 way = Opening(start);
+                Place(p, start, Vector3.Zero);
+                Face(h, p, way, Keys.Left, Keys.Right);
+                Place(bear, start, way * 150);
+                bear.moveDirection = -way;
+                bear.currentDirection = (float)Math.Atan2(way.Z, -way.X);
+                bear.SetNextWaypoint(p.Position);
+                h.Hold(60);
+                Assert.True(p.CurrentHealth < 100);
+                BloodSplatter[] splatter = (BloodSplatter[])GameHarness.Field(g.blood, "splatter");
+                int stains = splatter.Count(s => s.InUse);
+                // Pistol shots kill it; it spins away and its blood lands on the floor.
+                for (int i = 0; i < 5 && !bear.Dead; i++)
+                    h.Hold(3, Keys.LeftControl);
+                Assert.True(bear.Dead);
+                h.Hold(250);
+                Assert.False(bear.IsInUse);
+                Assert.True(splatter.Count(s => s.InUse) > stains);
+            }
+        }
+
+        [Fact]
+        public void AZombieCannonLaunchesZombiesAtThePlayerAndDropsAnItemWhenDestroyed()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = NoZombies(h.StartLevel(Keys.LeftControl));
+                LevelTileNode start = Tile(g.Players[0]);
+                Place(g.Players[0], start, Opening(start) * 150);
+                // Made as a ZombieLauncher spawn point makes one.
+                ZombieCannon cannon = new ZombieCannon("cannon1", 600, 0, g) { Position = Opening(start) * -150 };
+                Util.LoadRecursive(cannon.ChildNodes, (ContentManager)GameHarness.Field(g, "content"), h.Game.GraphicsDevice);
+                start.AddDynamicNode(cannon);
+                h.Hold(200);
+                Assert.Contains((Enemy[])GameHarness.Field(g.enemyController, "enemyPool"), e => e.IsInUse && ((ZombieBear)e).superFactor < 1.5f);
+                cannon.TakeDamage(600, 0, true, Vector2.UnitX);
+                h.Hold(130);
+                Assert.Contains(start.SpawnPoints, s => s.Name.EndsWith("Fromcannon1"));
+            }
+        }
+
+        [Fact]
+        public void EscapePausesTheGameAndExitLeadsToTheMainMenu()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = h.StartLevel(Keys.LeftControl);
+                h.Keys(Keys.Escape);
+                Assert.Equal(new[] { "DialogueScreen" }, h.Active);
+                Vector3 facing = g.Players[0].Direction;
+                h.Hold(10, Keys.Right);
+                Assert.Equal(facing, g.Players[0].Direction);
+                h.Keys(Keys.Enter);
+                Assert.Equal(new[] { "InGameScreen" }, h.Active);
+                h.Keys(Keys.Escape, Keys.Down, Keys.Enter);
+                Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
+                h.Hold(1);
+                Assert.Null(((object[])GameHarness.Field(g, "targets"))[0]);
+            }
+        }
+
+        [Fact]
+        public void ReachingTheExitShowsTheStatisticsAndLeadsToTheNextLevelUntilTheEnd()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                StatusScreen status = h.Screen<StatusScreen>("StatusScreen");
+                GameWrapper g = h.StartLevel(Keys.LeftControl);
+                for (int level = 1; level <= 3; level++)
+                {
+                    Place(g.Players[0], g.goalNode, Vector3.Zero);
+                    h.Hold(1);
+                    Assert.True((bool)GameHarness.Field(g, "wonGame"));
+                    h.Keys(Keys.Enter);
+                    Assert.Equal(new[] { "StatusScreen" }, h.Active);
+                    Assert.Equal(level, status.CurrentLevel);
+                    if (level < 3)
+                        g = h.Continue();
+                }
+                // "The End...": Enter starts no fourth level, Escape returns to the main menu.
+                h.Keys(Keys.Enter);
+                h.Hold(1);
+                Assert.Equal(new[] { "StatusScreen" }, h.Active);
+                h.Keys(Keys.Escape);
+                Assert.Equal(new[] { "MainMenuScreen" }, h.Active);
+            }
+        }
+
+        [Fact]
+        public void LosingAllHealthShowsTheLossAndEnterReplaysTheLevel()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = h.StartLevel(Keys.LeftControl);
+                g.Players[0].TakeDamage(100, Vector2.Zero);
+                h.Hold(1);
+                Assert.True((bool)GameHarness.Field(g, "hasLostAndDrawedIt"));
+                h.Keys(Keys.Enter);
+                Assert.Equal(new[] { "StatusScreen" }, h.Active);
+                Assert.Equal(0, h.Screen<StatusScreen>("StatusScreen").CurrentLevel);
+                Assert.NotSame(g, h.Continue());
+                Assert.Equal(new[] { "InGameScreen" }, h.Active);
+            }
+        }
+    }
+}
