@@ -103,7 +103,9 @@ namespace GameTests
                 Vector3 from = two.Position;
                 h.Hold(20, Keys.NumPad5);
                 Assert.True(Vector3.Dot(two.Position - from, two.Direction) < -50);
-                h.Hold(20, Keys.NumPad8);
+                from = two.Position;
+                h.Hold(40, Keys.NumPad8);
+                Assert.True(Vector3.Dot(two.Position - from, two.Direction) > 0);
                 Assert.Equal(at, one.Position);
                 // The 3.5 s intro lasts as long for two players as for one.
                 Assert.True((bool)GameHarness.Field(g, "runIntroAnimation"));
@@ -219,6 +221,7 @@ namespace GameTests
                 start.AddDynamicNode(cannon);
                 h.Hold(200);
                 Assert.Contains((Enemy[])GameHarness.Field(g.enemyController, "enemyPool"), e => e.IsInUse && ((ZombieBear)e).superFactor < 1.5f);
+                Place(NoZombies(g).Players[0], start, Opening(start) * 150);
                 cannon.TakeDamage(600, 0, true, Vector2.UnitX);
                 h.Hold(130);
                 Assert.Contains(start.SpawnPoints, s => s.Name.EndsWith("Fromcannon1"));
