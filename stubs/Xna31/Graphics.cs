@@ -54,15 +54,20 @@ namespace Microsoft.Xna.Framework.Graphics
             }
         }
 
-        private readonly Dictionary<int, BlendState> blendStates = new Dictionary<int, BlendState>();
+        private readonly Dictionary<(Blend, Blend, BlendFunction, bool), BlendState> blendStates = new Dictionary<(Blend, Blend, BlendFunction, bool), BlendState>();
 
         private void ApplyBlend()
         {
-            int key = alphaBlendEnable ? 1 + (int)sourceBlend * 2 + (int)destinationBlend * 64 + (int)alphaBlendOperation * 2048 + (separateAlphaBlendEnabled ? 65536 : 0) : 0;
+            if (!alphaBlendEnable)
+            {
+                device.BlendState = BlendState.Opaque;
+                return;
+            }
+            var key = (sourceBlend, destinationBlend, alphaBlendOperation, separateAlphaBlendEnabled);
             BlendState state;
             if (!blendStates.TryGetValue(key, out state))
             {
-                state = key == 0 ? BlendState.Opaque : new BlendState
+                state = new BlendState
                 {
                     ColorSourceBlend = sourceBlend,
                     ColorDestinationBlend = destinationBlend,
@@ -108,6 +113,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private static readonly ConditionalWeakTable<GraphicsDevice, RenderTarget2D[]> targets = new ConditionalWeakTable<GraphicsDevice, RenderTarget2D[]>();
         private static readonly ConditionalWeakTable<GraphicsDevice, Texture2D> whites = new ConditionalWeakTable<GraphicsDevice, Texture2D>();
+        private static readonly ConditionalWeakTable<GraphicsDevice, SpriteBatch> batches = new ConditionalWeakTable<GraphicsDevice, SpriteBatch>();
 
         extension(GraphicsDevice device)
         {
@@ -153,13 +159,11 @@ namespace Microsoft.Xna.Framework.Graphics
                     t.SetData(new Color[] { Color.White });
                     return t;
                 });
-                using (SpriteBatch batch = new SpriteBatch(device))
-                {
-                    batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
-                    foreach (Rectangle rectangle in rectangles)
-                        batch.Draw(white, rectangle, color);
-                    batch.End();
-                }
+                SpriteBatch batch = batches.GetValue(device, d => new SpriteBatch(d));
+                batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+                foreach (Rectangle rectangle in rectangles)
+                    batch.Draw(white, rectangle, color);
+                batch.End();
             }
         }
 
