@@ -75,12 +75,19 @@ namespace GameTests
         public void Hold(int frames, params Keys[] keys)
         {
             for (int i = 0; i <= frames; i++)
-            {
-                last.SetValue(null, current.GetValue(null));
-                current.SetValue(null, new KeyboardState(i < frames ? keys : new Keys[0]));
-                Screens.Update(time);
+                Step(true, i < frames ? keys : new Keys[0]);
+        }
+
+        /// <summary>
+        /// Plays one frame with exactly these keys down, drawn or not.
+        /// </summary>
+        public void Step(bool draw, params Keys[] keys)
+        {
+            last.SetValue(null, current.GetValue(null));
+            current.SetValue(null, new KeyboardState(keys));
+            Screens.Update(time);
+            if (draw)
                 Screens.Draw(time, Game.GraphicsDevice, (SpriteBatch)Field(Game, "spriteBatch"), (SpriteFont)Field(Game, "spriteFont"));
-            }
         }
 
         /// <summary>

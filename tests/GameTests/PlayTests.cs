@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameEngine;
@@ -16,6 +17,10 @@ namespace GameTests
 {
     public class PlayTests
     {
+        /// <summary>
+        /// Seeds the game's one random source, so that the level and its zombies are the same on every run.
+        /// </summary>
+        private const uint Seed = 2;
         private static LevelTileNode Tile(ObjectNode node) { return (LevelTileNode)node.Parent; }
 
         /// <summary>
@@ -34,11 +39,72 @@ namespace GameTests
         /// </summary>
         private static void Face(GameHarness h, Player p, Vector3 way, Keys left, Keys right)
         {
-            float angle = MathHelper.WrapAngle((float)(Math.Atan2(-way.Z, way.X) - Math.Atan2(-p.Direction.Z, p.Direction.X)));
+            float angle = Angle(way, p.Direction);
             int frames = (int)Math.Round(Math.Abs(angle) / (MathHelper.Pi / 60));
             if (frames > 0)
                 h.Hold(frames, angle > 0 ? left : right);
             Assert.True(Vector3.Dot(p.Direction, way) > 0.99f);
+        }
+
+        /// <summary>
+        /// The turn from the direction to the way, left positive.
+        /// </summary>
+        private static float Angle(Vector3 way, Vector3 direction)
+        {
+            return MathHelper.WrapAngle((float)(Math.Atan2(-way.Z, way.X) - Math.Atan2(-direction.Z, direction.X)));
+        }
+
+        /// <summary>
+        /// The first step from a tile on the shortest way through open edges to the goal tile.
+        /// </summary>
+        private static Vector3 WayTo(LevelTile from, LevelTile goal)
+        {
+            var first = new Dictionary<LevelTile, Vector3> { { from, Vector3.Zero } };
+            var queue = new Queue<LevelTile>(new[] { from });
+            while (!first.ContainsKey(goal))
+            {
+                LevelTile t = queue.Dequeue();
+                var next = new[] { (t.LeftEdge, t.TileLeft, -Vector3.UnitX), (t.RightEdge, t.TileRight, Vector3.UnitX),
+                                   (t.TopEdge, t.TileAbove, -Vector3.UnitZ), (t.BottomEdge, t.TileBelow, Vector3.UnitZ) };
+                foreach (var (edge, tile, way) in next)
+                    if (edge == EdgeState.Edge && tile != null && !first.ContainsKey(tile))
+                    {
+                        first[tile] = t == from ? way : first[t];
+                        queue.Enqueue(tile);
+                    }
+            }
+            return first[goal];
+        }
+
+        /// <summary>
+        /// Plays player 1 with layout 1 as a player would: drives along the middle of each tile towards the exit, turns
+        /// to a zombie that blocks the way, fires at a zombie straight ahead and reloads an empty clip. Ends when the
+        /// round is won or lost or the frames run out; every tenth frame is drawn.
+        /// </summary>
+        private static void PlayTowardsTheExit(GameHarness h, GameWrapper g, int frames)
+        {
+            Player p = g.Players[0];
+            Enemy[] pool = (Enemy[])GameHarness.Field(g.enemyController, "enemyPool");
+            for (int frame = 0; frame < frames && !(bool)GameHarness.Field(g, "wonGame") && p.CurrentHealth > 0; frame++)
+            {
+                Vector3 way = Tile(p) == g.goalNode ? Vector3.Zero : WayTo(Tile(p).Tile, g.goalNode.Tile);
+                Vector3 side = new Vector3(way.Z, 0, -way.X);
+                Vector3 to = (Math.Abs(Vector3.Dot(p.Position, side)) > 50 ? Vector3.Dot(p.Position, way) * way * 0.5f : way * 300) - p.Position;
+                Vector3[] zombies = pool.Where(e => e.IsInUse && !e.Dead && e.Parent != null).Select(e => (e.WorldPosition - p.WorldPosition) * new Vector3(1, 0, 1))
+                    .Where(d => d.Length() < 250).OrderBy(d => d.Length()).ToArray();
+                Vector3 block = zombies.FirstOrDefault(d => d.Length() < 200 && Math.Abs(Angle(d, to)) < 0.35f);
+                float turn = Angle(block != Vector3.Zero ? block : to, p.Direction);
+                var keys = new List<Keys>();
+                if (Math.Abs(turn) > 0.04f)
+                    keys.Add(turn > 0 ? Keys.Left : Keys.Right);
+                if (block == Vector3.Zero ? Math.Abs(turn) < 0.5f : block.Length() > 90 && Math.Abs(turn) < 0.3f)
+                    keys.Add(Keys.Up);
+                if (p.CurrentWeapon.AmmoInClip == 0)
+                    keys.Add(Keys.R);
+                else if (frame % 2 == 0 && zombies.Any(d => Math.Abs(Angle(d, p.Direction)) < 0.12f))
+                    keys.Add(Keys.LeftControl);
+                h.Step(frame % 10 == 0, keys.ToArray());
+            }
         }
 
         /// <summary>
@@ -177,8 +243,11 @@ namespace GameTests
                 Assert.DoesNotContain(zombies, z => Tile(z) == start);
                 ZombieBear bear = zombies.OfType<ZombieBear>().First(z => z.superFactor == 1);
                 // Big zombies drop a rifle half of the time.
-                Assert.Contains(zombies.OfType<ZombieBear>().Where(z => z != bear).Take(15), big =>
+                Assert.Contains(((Enemy[])GameHarness.Field(g.enemyController, "enemyPool")).Where(e => !e.IsInUse).OfType<ZombieBear>().Take(15), big =>
                 {
+                    Tile(bear).AddDynamicNode(big);
+                    big.IsInUse = true;
+                    big.CurrentTarget = p;
                     big.SetSuper(1.5f);
                     big.TakeDamage(1000, 0, false, Vector2.UnitX);
                     h.Hold(0);
@@ -225,6 +294,35 @@ namespace GameTests
                 cannon.TakeDamage(600, 0, true, Vector2.UnitX);
                 h.Hold(130);
                 Assert.Contains(start.SpawnPoints, s => s.Name.EndsWith("Fromcannon1"));
+            }
+        }
+
+        [Fact]
+        public void OnNormalAPlayerWhoDrivesAndFiresPlaysLevelOneToItsExit()
+        {
+            Util.Random = new NPack.MersenneTwister(Seed);
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = h.StartLevel(Keys.LeftControl);
+                PlayTowardsTheExit(h, g, 60 * 90);
+                Assert.True((bool)GameHarness.Field(g, "wonGame"));
+            }
+        }
+
+        [Fact]
+        public void TwoPlayersOnHardLiveLongEnoughToMoveAndFire()
+        {
+            Util.Random = new NPack.MersenneTwister(Seed);
+            using (GameHarness h = new GameHarness())
+            {
+                // Start New Game, Hard in the difficulty dialog, both layouts join.
+                h.Keys(Keys.Enter, Keys.Down, Keys.Enter, Keys.LeftControl, Keys.W, Keys.Enter);
+                GameWrapper g = h.Continue();
+                Assert.Equal(2, GameHarness.Field(g, "difficulty"));
+                LevelTileNode start = Tile(g.Players[0]);
+                PlayTowardsTheExit(h, g, 60 * 15);
+                Assert.NotSame(start, Tile(g.Players[0]));
+                Assert.All(g.Players, p => Assert.True(p.CurrentHealth > 0));
             }
         }
 
