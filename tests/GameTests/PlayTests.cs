@@ -238,12 +238,13 @@ namespace GameTests
                 GameWrapper g = h.StartLevel(Keys.LeftControl);
                 Player p = g.Players[0];
                 LevelTileNode start = Tile(p);
-                Enemy[] zombies = ((Enemy[])GameHarness.Field(g.enemyController, "enemyPool")).Where(e => e.IsInUse).ToArray();
+                Enemy[] pool = (Enemy[])GameHarness.Field(g.enemyController, "enemyPool");
+                Enemy[] zombies = pool.Where(e => e.IsInUse).ToArray();
                 Assert.NotEmpty(zombies);
                 Assert.DoesNotContain(zombies, z => Tile(z) == start);
                 ZombieBear bear = zombies.OfType<ZombieBear>().First(z => z.superFactor == 1);
                 // Big zombies drop a rifle half of the time.
-                Assert.Contains(((Enemy[])GameHarness.Field(g.enemyController, "enemyPool")).Where(e => !e.IsInUse).OfType<ZombieBear>().Take(15), big =>
+                Assert.Contains(pool.Where(e => !e.IsInUse).OfType<ZombieBear>().Take(15), big =>
                 {
                     Tile(bear).AddDynamicNode(big);
                     big.IsInUse = true;
