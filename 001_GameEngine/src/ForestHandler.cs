@@ -25,7 +25,7 @@ namespace GameEngine
             {
                 if (!ContainsNode(key, out dummy))
                 {
-                    map.Remove(key);
+                    map.Remove(key, out dummy);
                     if (mapRemoveInvoker != null)
                     {
                         mapRemoveInvoker(this, key, dummy);
@@ -89,6 +89,7 @@ namespace GameEngine
             IEnumerable<SceneNode> kids = roots;
             for (int i = 0; i < splitPath.Length; i++)
             {
+                bool found = false;
                 foreach (SceneNode testNode in kids)
                 {
                     if (testNode.Name == splitPath[i])
@@ -101,10 +102,13 @@ namespace GameEngine
                         else
                         {
                             kids = testNode.ChildNodes;
+                            found = true;
                             break;
                         }
                     }
                 }
+                if (!found)
+                    return false;
             }
             return false;
         }

@@ -105,12 +105,13 @@ namespace GameEngine.Animation
             }
             UpdateBoneTransforms(Pause ? TimeSpan.Zero : time, relativeToCurrentTime);
 
-            if(dirty)
+            if(dirty || BoneManipulators.Count > 0)
             {
                 UpdateWorldTransforms();
                 if(Data.Skinned)
                     UpdateSkinTransforms();
-                dirty = false;
+                // Manipulators may change or go before the next update, so that one recomputes too.
+                dirty = BoneManipulators.Count > 0;
             }
         }
 
@@ -223,7 +224,7 @@ namespace GameEngine.Animation
                 {
                     if (skinIndex == 0)
                     {
-                        WorldTransforms[bone] = GetBoneTransformationWithManipulation(skinIndex);
+                        WorldTransforms[bone] = GetBoneTransformationWithManipulation(bone);
                     }
                     else
                     {
@@ -243,7 +244,8 @@ namespace GameEngine.Animation
             Matrix boneTransformation = BoneTransforms[boneIndex];
             for (int i = 0; i < BoneManipulators.Count; i++)
             {
-                if (Data.SkinBoneToModelMap[Data.BoneMap[BoneManipulators[i].BoneName]] == boneIndex)
+                int manipulated = Data.Skinned ? Data.SkinBoneToModelMap[Data.BoneMap[BoneManipulators[i].BoneName]] : model.Bones[BoneManipulators[i].BoneName].Index;
+                if (manipulated == boneIndex)
                 {
                     if (BoneManipulators[i].Replace)
                     {

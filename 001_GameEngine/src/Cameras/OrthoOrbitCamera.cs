@@ -62,7 +62,7 @@ namespace GameEngine.Cameras
                 case CameraMode.Orthographic :
                     Matrix.CreateLookAt(ref Position, ref Target, ref Up, out view);
                     // Calc the viewheight according to the distance between the cam position and the target.
-                    float vh = Position.Y - Target.Y;
+                    float vh = Vector3.Distance(Position, Target);
                     Matrix.CreateOrthographic(Viewport.Width * 0.01f * vh, this.Viewport.Height * 0.01f * vh, this.nearPlane, this.farPlane, out projection);
                     break;
                 case CameraMode.Perspective :

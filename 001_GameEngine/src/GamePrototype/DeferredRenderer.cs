@@ -147,6 +147,7 @@ namespace GamePrototype
             Util.NullDispose<RenderTarget2D>(ref normalRT);
             Util.NullDispose<RenderTarget2D>(ref lightRT);
             Util.NullDispose<RenderTarget2D>(ref depthRT);
+            Util.NullDispose<RenderTarget2D>(ref ssaoRT);
             Util.NullDispose<SpriteBatch>(ref sb);
 
         }

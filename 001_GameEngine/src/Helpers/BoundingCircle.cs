@@ -94,7 +94,7 @@ namespace GameEngine.Helpers
                 // move away from movement direction
                 if (lastMove != Vector2.Zero)
                 {
-                    resolve = (-1 * Vector2.Normalize(lastMove)) * radius;
+                    resolve = (-1 * Vector2.Normalize(lastMove)) * totalRadius;
                 }
 
                 return true;

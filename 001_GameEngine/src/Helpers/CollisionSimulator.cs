@@ -66,7 +66,7 @@ namespace GameEngine.Helpers
         public DynamicCircleNode GetClosestTargetInPie(CollisionRay ray, float angle, float maxDistance, LevelTile tile)
         {
             List<DynamicCircleNode> selectedNodes = GetTargetsInPie(ray, angle, maxDistance, tile);
-            return selectedNodes.Count > 0 ? selectedNodes[0] : null;
+            return selectedNodes != null && selectedNodes.Count > 0 ? selectedNodes[0] : null;
         }
 
         // NOTE: you need to remember (don't bother removing unnecessary new's, that's optimization overkill)
@@ -101,7 +101,7 @@ namespace GameEngine.Helpers
             for (int i = pieTargets.Count - 1; i >= 0; i--)
             {
                 BoundingCircle circle = pieTargets[i].GetCollisionCircle();
-                float distance = GetClosestPolygonCollisionDistance(new CollisionRay(ray.Position, ray.Position - circle.Center, true), tile);
+                float distance = GetClosestPolygonCollisionDistance(new CollisionRay(ray.Position, circle.Center - ray.Position, true), tile);
 
                 if (distance < pieTargetDistances[i] + circle.Radius)
                 {
@@ -119,7 +119,7 @@ namespace GameEngine.Helpers
                 return;
             }
 
-            int insertStart = shootRayResultList.Count;
+            int insertStart = pieTargets.Count;
 
             for (int i = 0; i < tile.SceneNode.ChildNodes.Count; i++)
             {
@@ -551,7 +551,7 @@ namespace GameEngine.Helpers
                     int steps = (int)(dist / dynCircle.Radius);
                     for (int i = 1; i <= steps; i++)
                     {
-                        BoundingCircle circle = new BoundingCircle(start + i * dir, dynCircle.Radius);
+                        BoundingCircle circle = new BoundingCircle(start + i * dynCircle.Radius * dir, dynCircle.Radius);
                         for (int j = 0; j < tile.Statics.Length; j++)
                         {
                             PolygonNode poly = tile.Statics[j];

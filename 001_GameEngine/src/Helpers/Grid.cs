@@ -197,9 +197,11 @@ namespace GameEngine.Helpers
 
         public Vector2 Snap(Vector2 input)
         {
-            //return a snapped Vector2
+            //return a snapped Vector2, measured from the first line, which is a half spacing off zero when the line count is odd
 
-            Vector2 back = new Vector2(Snap(input.X), Snap(input.Y));
+            float halfX = (width / 2F) * distance;
+            float halfY = (height / 2F) * distance;
+            Vector2 back = new Vector2(Snap(input.X + halfX) - halfX, Snap(input.Y + halfY) - halfY);
 
             return back;
         }

@@ -172,6 +172,7 @@ namespace GameEngine.Helpers
         /// </summary>
         public void SetSource(GraphicsDevice device)
         {
+            device.VertexDeclaration = this.decl;
             device.Vertices[0].SetSource(this.buffer, 0, this.size);
             device.Indices = this.indices;
         }
@@ -211,6 +212,7 @@ namespace GameEngine.Helpers
             Util.NullDispose(ref this.buffer);
             Util.NullDispose(ref this.indices);
             Util.NullDispose(ref this.decl);
+            GC.SuppressFinalize(this);
         }
     }
 }

@@ -42,9 +42,8 @@ namespace GameEngine.Helpers
             QuadNormal q = new QuadNormal();
             q.buffer = new VertexBuffer(device, typeof(VertexPositionNormalTexture),
                 4, BufferUsage.WriteOnly);
-            // Every corner gets the unit height direction as its normal, so a height of (0,5,0)
-            // yields (0,1,0).
-            Vector3 normal = Vector3.Normalize(height);
+            // Every corner gets the wall's facing direction as its normal (see Normal below).
+            Vector3 normal = Vector3.Normalize(Vector3.Cross(height, end - start));
             VertexPositionNormalTexture[] verts = new VertexPositionNormalTexture[]
             {
                 new VertexPositionNormalTexture(start + height,   normal, texCoordTopLeft),

@@ -72,7 +72,7 @@ namespace GameEngine.Helpers
 
         public void Update()
         {
-            this.world = Matrix.CreateFromQuaternion(this.Rotation) * Matrix.CreateScale(this.Scale) * Matrix.CreateTranslation(this.Position);
+            this.world = Matrix.CreateScale(this.Scale) * Matrix.CreateFromQuaternion(this.Rotation) * Matrix.CreateTranslation(this.Position);
         }
 
         public void Unload()

@@ -270,13 +270,13 @@ namespace GameEngine.LevelGeneration
                 foreach (LevelTile tile in baseLevel)
                 {
                     if (tile.TopEdge == EdgeState.Edge && tile.TileAbove == null)
-                            this.CreateTile(tile.X, tile.Y - 1);
+                            this.CreateTile(tile.X + MaxTiles, tile.Y - 1 + MaxTiles);
                     if (tile.RightEdge == EdgeState.Edge && tile.TileRight == null)
-                            this.CreateTile(tile.X + 1, tile.Y);
+                            this.CreateTile(tile.X + 1 + MaxTiles, tile.Y + MaxTiles);
                     if (tile.BottomEdge == EdgeState.Edge && tile.TileBelow == null)
-                            this.CreateTile(tile.X, tile.Y + 1);
+                            this.CreateTile(tile.X + MaxTiles, tile.Y + 1 + MaxTiles);
                     if (tile.LeftEdge == EdgeState.Edge && tile.TileLeft == null)
-                            this.CreateTile(tile.X - 1, tile.Y);
+                            this.CreateTile(tile.X - 1 + MaxTiles, tile.Y + MaxTiles);
                 }
                 /* Close-enough condition to get a successful attempt and break the loop. */
                 if (this.CreatedTiles.Count >= (averageTiles - allowedDeviation)) break;

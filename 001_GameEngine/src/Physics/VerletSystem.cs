@@ -84,10 +84,11 @@ namespace GameEngine.Physics
             {
                 temp = particle.Position;
                 // Velocity is implicit: Position minus OldPosition is the last step's motion,
-                // carried forward, and Force is scaled by the squared step. Force is not cleared
-                // here, so it carries into the next Update.
+                // carried forward, and Force is scaled by the squared step. Force is cleared here,
+                // so gravity and pushes act on one step each.
                 particle.Position += particle.Position - particle.OldPosition + particle.Force * timeStep * timeStep;
                 particle.OldPosition = temp;
+                particle.Force = Vector3.Zero;
             }
         }
 

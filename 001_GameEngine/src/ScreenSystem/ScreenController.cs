@@ -106,6 +106,7 @@ namespace GameEngine.ScreenSystem
         public void SetActiveScreen(string id)
         {
             GameScreen g = allScreens[id];
+            activeScreens.Remove(g);
             activeScreens.Add(g);
             inactiveScreens.Remove(g);
             justActivated = id;
@@ -115,6 +116,7 @@ namespace GameEngine.ScreenSystem
         {
             GameScreen g = allScreens[id];
             activeScreens.Remove(g);
+            inactiveScreens.Remove(g);
             inactiveScreens.Add(g);
         }
 

@@ -87,7 +87,7 @@ namespace GameEngine.TextureGeneration
             int half = canvasSize / 2;
             //Number of particles, this is all particles, but they will split at some points
             //  untill all liquid has turned into droplets.
-            int particles = liquidAmount / 30;
+            int particles = Math.Max(1, liquidAmount / 30);
             //Amount of liquid per particle
             int totalSize = (int)((float)LiquidAmount / (float)particles);
             //Radius of circle

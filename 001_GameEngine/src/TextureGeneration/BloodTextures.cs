@@ -74,19 +74,19 @@ namespace GameEngine.TextureGeneration
             switch (amount)
             {
                 case BloodAmount.FourLiter:
-                    return this.fourLiter[Util.Random.Next(0, this.fourLiter.Length - 1)];
+                    return this.fourLiter[Util.Random.Next(0, this.fourLiter.Length)];
                 case BloodAmount.TwoLiter:
-                    return this.twoLiter[Util.Random.Next(0, this.twoLiter.Length - 1)];
+                    return this.twoLiter[Util.Random.Next(0, this.twoLiter.Length)];
                 case BloodAmount.OneLiter:
-                    return this.oneLiter[Util.Random.Next(0, this.oneLiter.Length - 1)];
+                    return this.oneLiter[Util.Random.Next(0, this.oneLiter.Length)];
                 case BloodAmount.HalfLiter:
-                    return this.halfLiter[Util.Random.Next(0, this.halfLiter.Length - 1)];
+                    return this.halfLiter[Util.Random.Next(0, this.halfLiter.Length)];
                 case BloodAmount.QuarterLiter:
-                    return this.quarterLiter[Util.Random.Next(0, this.quarterLiter.Length - 1)];
+                    return this.quarterLiter[Util.Random.Next(0, this.quarterLiter.Length)];
                 case BloodAmount.OneDeciliter:
-                    return this.oneDeciliter[Util.Random.Next(0, this.oneDeciliter.Length - 1)];
+                    return this.oneDeciliter[Util.Random.Next(0, this.oneDeciliter.Length)];
                 default :
-                    return this.oneDeciliter[Util.Random.Next(0, this.oneDeciliter.Length - 1)];
+                    return this.oneDeciliter[Util.Random.Next(0, this.oneDeciliter.Length)];
             }
         }
 

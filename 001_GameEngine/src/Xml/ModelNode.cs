@@ -203,7 +203,7 @@ namespace GameEngine.Xml
         }
         public static int SortByAsset(ModelNode m1, ModelNode m2)
         {
-            return m1.Asset.CompareTo(m2.asset);
+            return string.Compare(m1.Asset, m2.asset);
         }
     }
 }

@@ -72,10 +72,12 @@ namespace GameEngine.Xml
         /// </summary>
         /// <param name="t">The type of node</param>
         /// <param name="name">The name to give the new node</param>
-        /// <returns>The new node</returns>
+        /// <returns>The new node, or null when the type is abstract or has no constructor taking a name</returns>
         public static object InstanciateNode(Type t, string name)
         {
             ConstructorInfo ci = t.GetConstructor(new Type[] { typeof(string) });
+            if (ci == null || t.IsAbstract)
+                return null;
             return ci.Invoke(new object[] { name });
         }
 

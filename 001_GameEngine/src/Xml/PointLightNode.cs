@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using System.ComponentModel;
 using System.Xml;
+using System.Globalization;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace GameEngine.Xml
@@ -52,9 +53,9 @@ namespace GameEngine.Xml
             if (Color != Color.White)
                 XmlHelper.SetAttribute(element, "Color", Color.ToVector4());
             if (LightRadius != DefaultRadius)
-                element.SetAttribute("LightRadius", LightRadius.ToString());
+                element.SetAttribute("LightRadius", LightRadius.ToString(CultureInfo.InvariantCulture));
             if (LightIntensity != DefaultIntensity)
-                element.SetAttribute("LightIntensity", LightIntensity.ToString());
+                element.SetAttribute("LightIntensity", LightIntensity.ToString(CultureInfo.InvariantCulture));
 
             base.PopulateXml(element, document);
         }
@@ -62,9 +63,9 @@ namespace GameEngine.Xml
         public override void SetFromXml(XmlElement element)
         {
             if (element.HasAttribute("LightRadius"))
-                LightRadius = float.Parse(element.Attributes["LightRadius"].Value);
+                LightRadius = float.Parse(element.Attributes["LightRadius"].Value, CultureInfo.InvariantCulture);
             if (element.HasAttribute("LightIntensity"))
-                LightIntensity = float.Parse(element.Attributes["LightIntensity"].Value);
+                LightIntensity = float.Parse(element.Attributes["LightIntensity"].Value, CultureInfo.InvariantCulture);
             if (element.HasAttribute("Color"))
                 Color = new Color(XmlHelper.ParseVector4(element.Attributes["Color"]));
 

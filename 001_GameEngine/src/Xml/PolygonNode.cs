@@ -332,9 +332,9 @@ namespace GameEngine.Xml
             {
                 Vector2 normalToTest = new Vector2(-edgeToTest.Y, edgeToTest.X);
                 float distNormalToEdge = Vector2.Dot(normalToTest, circleFromEdgeStart);
-                if (distNormalToEdge < circle.Radius) // Circle sticks over the edge
+                if (Math.Abs(distNormalToEdge) < circle.Radius) // Circle sticks over the edge, on either side
                 {
-                    resolve = normalToTest * (circle.Radius - distNormalToEdge);
+                    resolve = normalToTest * (distNormalToEdge < 0 ? -circle.Radius - distNormalToEdge : circle.Radius - distNormalToEdge);
                     return true;
                 }
             }
@@ -396,11 +396,11 @@ namespace GameEngine.Xml
             Vector2 edgeNormal = new Vector2(-edgeToTest.Y, edgeToTest.X);
             if (edgeToTest.Y > 0)
             {
-                return Vector2.Dot(edgeNormal, rayStart - segStart) <= 0;
+                return Vector2.Dot(edgeNormal, rayStart - segStart) >= 0;
             }
             else
             {
-                return Vector2.Dot(edgeNormal, rayStart - segStart) >= 0;
+                return Vector2.Dot(edgeNormal, rayStart - segStart) <= 0;
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 using System.ComponentModel;
 
 
@@ -99,6 +100,10 @@ namespace GameEngine.Xml
             {
                 Models = new ModelNode[4];
             }
+            foreach (ModelNode previous in Models)
+            {
+                ChildNodes.Remove(previous);
+            }
 
             Models[0] = modelNode;
             Models[1] = ready;
@@ -117,7 +122,7 @@ namespace GameEngine.Xml
             base.PopulateXml(element, document);
 
             element.SetAttribute("SpawnpointType", SpawnPointType.ToString());
-            element.SetAttribute("SpawnLikelyhood", SpawnLikelyhood.ToString());
+            element.SetAttribute("SpawnLikelyhood", SpawnLikelyhood.ToString(CultureInfo.InvariantCulture));
         }
 
         public override void SetFromXml(XmlElement element)
@@ -127,7 +132,7 @@ namespace GameEngine.Xml
             if (element.HasAttribute("SpawnpointType"))
                 SpawnPointType = (SpawnType)Enum.Parse(typeof(SpawnType), element.Attributes["SpawnpointType"].Value);
             if (element.HasAttribute("SpawnLikelyhood"))
-                SpawnLikelyhood = (float)Convert.ToDouble(element.Attributes["SpawnLikelyhood"].Value);
+                SpawnLikelyhood = (float)Convert.ToDouble(element.Attributes["SpawnLikelyhood"].Value, CultureInfo.InvariantCulture);
         }
 
         public bool TryTakeObject(float timeToNextSpawn, out object specificObject)

@@ -151,7 +151,7 @@ namespace GameEngine.Xml
                     
                     if (element.HasAttribute("Include") && !string.IsNullOrEmpty(element.Attributes["Include"].Value))
                     {
-                        string fileName = System.IO.Path.IsPathRooted(element.Attributes["Include"].Value) ? element.Attributes["Include"].Value : System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file), element.Attributes["Include"].Value);
+                        string fileName = System.IO.Path.IsPathRooted(element.Attributes["Include"].Value) ? element.Attributes["Include"].Value : System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file) ?? "", element.Attributes["Include"].Value);
                         XmlElement includeElement;
                         if (content == null)
                             includeElement = IncludeFile(fileName);
