@@ -26,6 +26,12 @@ namespace GamePrototype
             {
                 remainingVertices.Add(i);
             }
+            // Twice the outline's signed area: its sign tells the winding, which a corner's turn is measured against.
+            float winding = 0;
+            for (int i = 0, j = vertices.Length - 1; i < vertices.Length; j = i++)
+            {
+                winding += vertices[j].X * vertices[i].Y - vertices[i].X * vertices[j].Y;
+            }
             do
             {
                 List<int> toRemove = new List<int>();
@@ -37,8 +43,9 @@ namespace GamePrototype
                     Vector2 vi = vertices[pi];
                     Vector2 vip1 = vertices[pip1];
 
-                    float angle = (float)Math.Acos(Vector2.Dot(Vector2.Normalize(vip1 - vi), Vector2.Normalize(vim1 - vi)));
-                    if (angle > MathHelper.PiOver2)
+                    // A corner that turns against the winding is reflex, and can't be an ear.
+                    float turn = (vi.X - vim1.X) * (vip1.Y - vi.Y) - (vi.Y - vim1.Y) * (vip1.X - vi.X);
+                    if (turn * winding < 0)
                         toRemove.Add(i);
                 }
 

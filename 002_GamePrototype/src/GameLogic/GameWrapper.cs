@@ -893,9 +893,9 @@ namespace GamePrototype.GameLogic
             // taken only if the nearest polygon along it is more than 110 away.
             float minDistance = aroundNode.radius + SPAWNPOINTRADIUS * 2 + 10;
 
-            Vector2 potentialPos = Vector2.Zero;
+            Vector2 potentialPos = playerBounds.Center;
 
-            // Fallback position if no free direction is found.
+            // Fallback position, beside the node, if no free direction is found.
             potentialPos.X += 10;
             for (int i = 0; i < 16; i++)
             { // try 16 directions around the circle

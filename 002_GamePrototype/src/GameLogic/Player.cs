@@ -453,7 +453,6 @@ namespace GamePrototype.GameLogic
 
         public void TakeDamage(int damage, Vector2 fromDirection)
         {
-            GameStatistics.CommonStats.DamageFromZombies += damage;
             currentHealth -= damage;
             damageTaken += damage / 2;
         }
@@ -971,6 +970,8 @@ namespace GamePrototype.GameLogic
             }
             minimapDiagonalSize = (int)Math.Sqrt(miniMapTexture.Width * miniMapTexture.Width + miniMapTexture.Height * miniMapTexture.Height);
 
+            if (miniMap != texture)
+                miniMap.Dispose();
             miniMap = miniMapTexture;
             minimapUnclean = false;
         }

@@ -113,7 +113,7 @@ namespace GamePrototype.GameLogic
             // Achieve some horisontal centering
             int marginBetweenColumsns = 200; // scaler
             int startXcolum = xPos;
-            int endXcolum = statsScreenWidth - marginBetweenColumsns + 30;
+            int endXcolum = xPos + statsScreenWidth - marginBetweenColumsns + 30;
 
             // Create draw vectors
             Vector2 firstColumPosition = new Vector2(startXcolum, yPos);

@@ -106,7 +106,7 @@ namespace GamePrototype.GameLogic {
                   return false;
                }
                else {
-                  if (player.GetAmmoCount(AmmoType) > 0) {
+                  if (player.GetAmmoCount(AmmoType) == 0) {
                      ScreenSystem.AudioManager.PlaySoundEffect(FireDrySound, WEAPON_SOUND_VOLUME);
                   }
                   else {

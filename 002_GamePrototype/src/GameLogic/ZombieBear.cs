@@ -105,6 +105,7 @@ namespace GamePrototype.GameLogic
             Vector2 nada = Vector2.Zero;
             if (c2.Intersects(c1, out nada) )
             {
+                GameStatistics.CommonStats.DamageFromZombies += (int)damage;
                 attackTarget.TakeDamage((int)damage, Vector2.Zero);
                 if (this.superFactor == 1.5f)
                 {

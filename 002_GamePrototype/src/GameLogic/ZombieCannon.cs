@@ -96,8 +96,8 @@ namespace GamePrototype.GameLogic
 
                 if (target != null)
                 {
-                    float dist = Vector3.DistanceSquared(target.Position, Position);
-                    float t = dist / (FiringVelocity * FiringVelocity);
+                    float dist = Vector3.Distance(target.Position, Position);
+                    float t = dist / FiringVelocity;
 
                     SetNextWaypoint(target.GetProjectedMovement() * t + target.Position);
                 }
@@ -173,7 +173,10 @@ namespace GamePrototype.GameLogic
             AudioManager.PlaySoundEffect("Audio/floomp", 2f, (float)(Util.Random.NextDouble() - .5f));
             ZombieBear bear = game.enemyController.GetNextUnusedEnemy() as ZombieBear;
             if (bear == null)
+            {
+                coolDown = FiringInterval;
                 return;
+            }
             bear.Position = Position + moveDirection * (radius + bear.radius);
             bear.Position.Y = 0;
             bear.LastPosition = bear.Position;

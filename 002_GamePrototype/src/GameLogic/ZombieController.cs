@@ -322,6 +322,8 @@ namespace GamePrototype.GameLogic
 
                 //Respawn at least one enemy for the sake of change
                 if (flushed > 0) flushed++;
+                for (int i = 0; i < flushed; i++)
+                    SpawnEnemyInRandomTile();
 
 				newlyAddedTiles.Clear();
 				int addedNum = 0;

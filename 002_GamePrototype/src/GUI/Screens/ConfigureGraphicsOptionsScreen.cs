@@ -214,7 +214,7 @@ namespace GamePrototype.GUI.Screens
             string text = (fullscreen) ? fullscreenOptions[0] : fullscreenOptions[1];
             spriteBatch.DrawString(spriteFont, fullscreenLabel, pos, menuItemsColor, 0, Vector2.Zero, menuScale, SpriteEffects.None, 0);
             spriteBatch.DrawString(spriteFont, text, pos2, selectionColor, 0, Vector2.Zero, menuScale, SpriteEffects.None, 0);
-            yPos += spriteFont.MeasureString(fullscreenLabel).Y * buttonScale + 2;
+            yPos += spriteFont.MeasureString(fullscreenLabel).Y * menuScale + 2;
         }
 
         private void DrawMenuResolution(SpriteBatch spriteBatch, SpriteFont spriteFont, ref float yPos)
@@ -225,7 +225,7 @@ namespace GamePrototype.GUI.Screens
             string text = screenresOptions[screenres];
             spriteBatch.DrawString(spriteFont, screenresLabel, pos, menuItemsColor, 0, Vector2.Zero, menuScale, SpriteEffects.None, 0);
             spriteBatch.DrawString(spriteFont, text, pos2, selectionColor, 0, Vector2.Zero, menuScale, SpriteEffects.None, 0);
-            yPos += spriteFont.MeasureString(screenresLabel).Y * buttonScale + 2;
+            yPos += spriteFont.MeasureString(screenresLabel).Y * menuScale + 2;
         }
 
 

@@ -92,8 +92,8 @@ namespace GamePrototype.GUI.Screens
             spriteBatch.Begin();
 
             // bepaal het middelpunt
-            int xStart = Game.Window.ClientBounds.Width / 2 - levelWidth * scale;
-            int yStart = Game.Window.ClientBounds.Height / 2 - levelHeight*scale;
+            int xStart = Game.Window.ClientBounds.Width / 2 - levelWidth * scale * 3 / 2;
+            int yStart = Game.Window.ClientBounds.Height / 2 - levelHeight * scale * 3 / 2;
 
             int edgecount = 0;
 

@@ -187,15 +187,15 @@ namespace GamePrototype.GUI.Screens
                 activeCount++;
             }
 
-            for (int i = activeCount; i < fragmentEmitter.ActiveParticles.Count; i++)
+            for (int i = 0; i < fragmentEmitter.ActiveParticles.Count; i++)
             {
-                pointList[i] = new VertexPositionColor(fragmentEmitter.ActiveParticles[i].Position, fragmentColor);
+                pointList[activeCount] = new VertexPositionColor(fragmentEmitter.ActiveParticles[i].Position, fragmentColor);
                 activeCount++;
             }
 
-            for (int i = activeCount; i < bloodEmitter.ActiveParticles.Count; i++)
+            for (int i = 0; i < bloodEmitter.ActiveParticles.Count; i++)
             {
-                pointList[i] = new VertexPositionColor(bloodEmitter.ActiveParticles[i].Position, bloodColor);
+                pointList[activeCount] = new VertexPositionColor(bloodEmitter.ActiveParticles[i].Position, bloodColor);
                 activeCount++;
             }
         }
