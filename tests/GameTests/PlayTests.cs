@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using GameEngine;
 using GameEngine.Cameras;
+using GameEngine.Helpers;
 using GameEngine.LevelGeneration;
 using GameEngine.Xml;
 using GamePrototype.GameLogic;
@@ -145,6 +146,11 @@ namespace GameTests
                 h.Hold(10, Keys.Up);
                 Assert.Same(start, Tile(p));
                 Assert.True(Vector3.Distance(stopped, p.Position) < 1);
+                // A jump of more than the player's radius in one frame, from short of the wall to beyond it, is swept.
+                p.LastPosition = stopped + way * 20;
+                p.Position = stopped - way * 100;
+                h.Hold(0);
+                Assert.True(Vector3.Dot(p.Position - stopped, -way) < 1);
                 // Backing out through the opening into the next tile.
                 h.Hold(150, Keys.Down);
                 Assert.NotSame(start, Tile(p));
@@ -227,6 +233,12 @@ namespace GameTests
                 Tile(p).AddSpawnPointNode(medpack);
                 h.Hold(1);
                 Assert.Equal(90, p.CurrentHealth);
+                // With every clip and all ammunition gone, the next-weapon key still ends on a weapon.
+                foreach (Weapon w in p.Weapons.Where(w => w != null))
+                    w.AmmoInClip = 0;
+                Array.Clear((int[])GameHarness.Field(p, "ammoStats"));
+                h.Hold(1, Keys.LeftShift);
+                Assert.NotNull(p.CurrentWeapon);
             }
         }
 
@@ -274,6 +286,18 @@ namespace GameTests
                 h.Hold(250);
                 Assert.False(bear.IsInUse);
                 Assert.True(splatter.Count(s => s.InUse) > stains);
+                // A zombie whose player has gone to the next tile heads for the farthest free point it probes: a wall.
+                LevelTile next = new[] { start.Tile.TileLeft, start.Tile.TileRight, start.Tile.TileAbove, start.Tile.TileBelow }.First(t => t != null && !t.SceneNode.IsEmpty);
+                Place(p, next.SceneNode, Vector3.Zero);
+                Enemy z = pool.First(e => !e.IsInUse);
+                start.AddDynamicNode(z);
+                z.Position = z.LastPosition = Vector3.Zero;
+                z.IsInUse = true;
+                z.CurrentTarget = p;
+                z.TicCounter = 19;
+                typeof(ZombieController).GetMethod("DoTic", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g.enemyController, null);
+                Vector2 from = z.Position.ToVector2XZ(), to = ((Vector3)GameHarness.Field(z, "nextWaypoint")).ToVector2XZ();
+                Assert.Equal(g.CollisionSimulator.GetClosestPolygonCollisionDistance(new CollisionRay(from, to - from, true), start.Tile), Vector2.Distance(from, to), 1);
             }
         }
 
@@ -291,10 +315,45 @@ namespace GameTests
                 start.AddDynamicNode(cannon);
                 h.Hold(200);
                 Assert.Contains((Enemy[])GameHarness.Field(g.enemyController, "enemyPool"), e => e.IsInUse && ((ZombieBear)e).superFactor < 1.5f);
+                // With no zombie left to launch, it waits its interval before trying again.
+                FieldInfo poolField = typeof(ZombieController).GetField("enemyPool", BindingFlags.NonPublic | BindingFlags.Instance);
+                object pool = poolField.GetValue(g.enemyController);
+                poolField.SetValue(g.enemyController, new Enemy[0]);
+                h.Hold(200);
+                Assert.True((float)GameHarness.Field(cannon, "coolDown") > 0);
+                poolField.SetValue(g.enemyController, pool);
                 Place(NoZombies(g).Players[0], start, Opening(start) * 150);
                 cannon.TakeDamage(600, 0, true, Vector2.UnitX);
                 h.Hold(130);
                 Assert.Contains(start.SpawnPoints, s => s.Name.EndsWith("Fromcannon1"));
+            }
+        }
+
+        [Fact]
+        public void ThePieQueryTakesTheClosestZombieAheadThatNoWallHides()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                GameWrapper g = NoZombies(h.StartLevel(Keys.LeftControl));
+                Player p = g.Players[0];
+                LevelTileNode start = Tile(p);
+                Vector3 way = Opening(start);
+                // The player stands 30 from the wall behind it, facing the opening; two zombies stand ahead, the far one added first.
+                float back = g.CollisionSimulator.GetClosestPolygonCollisionDistance(new CollisionRay(Vector2.Zero, -way.ToVector2XZ(), true), start.Tile);
+                Place(p, start, -way * (back - 30));
+                Enemy[] pool = (Enemy[])GameHarness.Field(g.enemyController, "enemyPool");
+                Enemy far = pool[0], near = pool[1];
+                foreach (var (zombie, distance) in new[] { (far, 150f), (near, 80f) })
+                {
+                    start.AddDynamicNode(zombie);
+                    zombie.Position = zombie.LastPosition = p.Position + way * distance;
+                }
+                CollisionRay ray = new CollisionRay(p.Position.ToVector2XZ(), way.ToVector2XZ());
+                Vector2 normal;
+                // A shot before leaves its own results; the pie query sorts its targets all the same.
+                Assert.NotEmpty(g.CollisionSimulator.ShootRay(ray, start.Tile, out normal));
+                Assert.Same(near, g.CollisionSimulator.GetClosestTargetInPie(ray, 0.3f, 400, start.Tile));
+                Assert.Null(g.CollisionSimulator.GetClosestTargetInPie(ray, 0.3f, 400, null));
             }
         }
 
