@@ -226,19 +226,22 @@ namespace GameTests
             CultureInfo culture = CultureInfo.CurrentCulture;
             try
             {
+                // Saved where numbers have a decimal comma, and a spawn point saved where they have a point.
                 CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 XmlDocument doc = new XmlDocument();
                 XmlElement element = doc.CreateElement("PointLightNode");
                 new PointLightNode("light") { LightRadius = 2.5f, LightIntensity = 0.75f }.PopulateXml(element, doc);
+                XmlElement spawn = doc.CreateElement("SpawnPointNode");
+                spawn.SetAttribute("SpawnLikelyhood", "0.5");
+                SpawnPointNode point = new SpawnPointNode("spawn");
+                point.SetFromXml(spawn);
+                Assert.Equal(0.5f, point.SpawnLikelyhood);
+                // The light loaded where numbers have a decimal point.
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
                 PointLightNode light = new PointLightNode("light");
                 light.SetFromXml(element);
                 Assert.Equal(2.5f, light.LightRadius);
                 Assert.Equal(0.75f, light.LightIntensity);
-                element = doc.CreateElement("SpawnPointNode");
-                element.SetAttribute("SpawnLikelyhood", "0.5");
-                SpawnPointNode point = new SpawnPointNode("spawn");
-                point.SetFromXml(element);
-                Assert.Equal(0.5f, point.SpawnLikelyhood);
             }
             finally
             {

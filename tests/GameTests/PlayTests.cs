@@ -149,7 +149,7 @@ namespace GameTests
                 // A jump of more than the player's radius in one frame, from short of the wall to beyond it, is swept.
                 p.LastPosition = stopped + way * 20;
                 p.Position = stopped - way * 100;
-                h.Hold(0);
+                g.CollisionSimulator.Update(new GameTime(), (Point[])GameHarness.Field(g, "playerAbsoluteTilePositions"), GameWrapper.WORLD_MAX_COLLIDE_DIST);
                 Assert.True(Vector3.Dot(p.Position - stopped, -way) < 1);
                 // Backing out through the opening into the next tile.
                 h.Hold(150, Keys.Down);

@@ -41,6 +41,7 @@ namespace GameEngine.Helpers
             Util.NullDispose<VertexBuffer>(ref buffer);
             Util.NullDispose<IndexBuffer>(ref indices);
             Util.NullDispose<VertexDeclaration>(ref decl);
+            GC.SuppressFinalize(this);
         }
 
         public void SetSource(GraphicsDevice device)
