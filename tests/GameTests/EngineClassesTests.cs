@@ -23,25 +23,38 @@ namespace GameTests
 {
     public class EngineClassesTests
     {
+        /// <summary>
+        /// An L-shaped wall outline, 100 across with arms 25 wide: 6 points, a reflex corner at (25, 25).
+        /// </summary>
+        private static readonly Vector2[] LOutline = {
+            new Vector2(0, 0), new Vector2(0, 100), new Vector2(25, 100),
+            new Vector2(25, 25), new Vector2(100, 25), new Vector2(100, 0) };
+
+        /// <summary>
+        /// The summed areas of the triangles the indices cut from the outline.
+        /// </summary>
+        private static float Area(IList<Vector2> outline, IList<int> indices)
+        {
+            float area = 0;
+            for (int i = 0; i < indices.Count; i += 3)
+            {
+                Vector2 a = outline[indices[i]], b = outline[indices[i + 1]], c = outline[indices[i + 2]];
+                area += Math.Abs((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) / 2;
+            }
+            return area;
+        }
+
         [Fact]
         public void TriangulatorCutsAConcaveOutlineInEitherWinding()
         {
-            // An L-shaped wall outline: 6 points, 4 triangles, whose areas add up to the outline's.
-            List<Vector2> outline = new List<Vector2> {
-                new Vector2(0, 0), new Vector2(0, 100), new Vector2(25, 100),
-                new Vector2(25, 25), new Vector2(100, 25), new Vector2(100, 0) };
+            // The L outline: 4 triangles, whose areas add up to the outline's.
+            List<Vector2> outline = new List<Vector2>(LOutline);
             for (int pass = 0; pass < 2; pass++)
             {
                 List<int> indices = new List<int>();
                 Assert.True(Triangulator2Dflipcode.Process(outline, indices));
                 Assert.Equal(12, indices.Count);
-                float area = 0;
-                for (int i = 0; i < indices.Count; i += 3)
-                {
-                    Vector2 a = outline[indices[i]], b = outline[indices[i + 1]], c = outline[indices[i + 2]];
-                    area += System.Math.Abs((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) / 2;
-                }
-                Assert.Equal(100 * 25 + 25 * 75, area, 2);
+                Assert.Equal(100 * 25 + 25 * 75, Area(outline, indices), 2);
                 outline.Reverse();
             }
             Assert.False(Triangulator2Dflipcode.Process(new List<Vector2> { Vector2.Zero, Vector2.One }, new List<int>()));
@@ -111,17 +124,10 @@ namespace GameTests
             Assert.True(run.Wait(5000));
             Assert.Equal(12, run.Result.Length);
             // The L outline again: triangles over its reflex corner would add area outside it.
-            Vector2[] outline = { new Vector2(0, 0), new Vector2(0, 100), new Vector2(25, 100), new Vector2(25, 25), new Vector2(100, 25), new Vector2(100, 0) };
+            Vector2[] outline = (Vector2[])LOutline.Clone();
             for (int pass = 0; pass < 2; pass++)
             {
-                int[] indices = Triangulator2D.Triangulate(outline);
-                float area = 0;
-                for (int i = 0; i < indices.Length; i += 3)
-                {
-                    Vector2 a = outline[indices[i]], b = outline[indices[i + 1]], c = outline[indices[i + 2]];
-                    area += Math.Abs((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) / 2;
-                }
-                Assert.Equal(100 * 25 + 25 * 75, area, 2);
+                Assert.Equal(100 * 25 + 25 * 75, Area(outline, Triangulator2D.Triangulate(outline)), 2);
                 Array.Reverse(outline);
             }
         }
