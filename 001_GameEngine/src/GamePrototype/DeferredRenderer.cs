@@ -106,16 +106,16 @@ namespace GamePrototype
             depthRT = new RenderTarget2D(GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Single, DepthFormat.Depth24);
             ssaoRT = new RenderTarget2D(GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24);
 
-            fxClearBuffer = Content.Load<Effect>(@"enginefx\ClearGBuffer");
-            fxPointLight = Content.Load<Effect>(@"enginefx\PointLight");
-            fxDirLight = Content.Load<Effect>(@"enginefx\DirectionalLight");
+            fxClearBuffer = Content.Load<Effect>(EngineFX.ClearGBuffer);
+            fxPointLight = Content.Load<Effect>(EngineFX.PointLight);
+            fxDirLight = Content.Load<Effect>(EngineFX.DirectionalLight);
 
             // The sphere mesh is the volume drawn for each point light, so that only pixels it
             // covers are shaded.
-            modelSphere = Content.Load<Model>(@"enginefx\sphere2");
+            modelSphere = Content.Load<Model>(EngineFX.PointLightSphere);
 
-            fxGBuffer = Content.Load<Effect>(@"enginefx\RenderGBuffer");
-            fxCombine = Content.Load<Effect>(@"enginefx\CombineFinal");
+            fxGBuffer = Content.Load<Effect>(EngineFX.RenderGBuffer);
+            fxCombine = Content.Load<Effect>(EngineFX.CombineFinal);
             fxCombine.Parameters["ambientLight"].SetValue(0f);
             quadRenderer = new DeferredShadingTutorial.QuadRenderer();
             quadRenderer.LoadContent(GraphicsDevice);

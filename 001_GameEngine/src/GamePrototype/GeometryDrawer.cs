@@ -20,7 +20,7 @@ namespace GamePrototype
         public void Load(ContentManager content, GraphicsDevice device)
         {
             declaration = new VertexDeclaration(VertexPositionNormalTexture.VertexElements);
-            gbuffer = content.Load<Effect>("enginefx\\RenderGBuffer");
+            gbuffer = content.Load<Effect>(EngineFX.RenderGBuffer);
         }
 
         public void Draw(DrawInfo di)

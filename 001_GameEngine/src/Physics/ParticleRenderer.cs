@@ -35,7 +35,7 @@ namespace GameEngine.Physics
 
         public void Load(ContentManager content, GraphicsDevice device)
         {
-            effect = content.Load<Effect>("enginefx\\RenderGBuffer");
+            effect = content.Load<Effect>(EngineFX.RenderGBuffer);
             decl = new VertexDeclaration(VertexPositionColor.VertexElements);
         }
 

@@ -204,7 +204,7 @@ namespace GameEngine.Xml
 
 			if (content == null) return;
 
-			Util.Load(content, "enginefx\\RenderGBuffer", out fxGBuffer);
+			Util.Load(content, EngineFX.RenderGBuffer, out fxGBuffer);
 
 			wallHasTexture = Util.TryLoad(content, WallTexture, out wallTexture);
 			topHasTexture = Util.TryLoad(content, TopTexture, out topTexture);
