@@ -39,7 +39,7 @@ namespace GamePrototype.GameLogic
         public void Load(ContentManager content, GraphicsDevice graphics)
         {
             decalQuad = QuadNormal.GenerateXZ(graphics, 100, 0, Vector2.Zero, Vector2.Zero, Vector4.One);
-            decalEffect = content.Load<Effect>("EngineFX\\DecalGBuffer");
+            decalEffect = content.Load<Effect>("enginefx\\DecalGBuffer");
             bloodTextures = new BloodTextures(graphics);
             bloodTextures.GenerateTextures(0, 4, 10, 10, 10, 10);
             clear = new Texture2D(graphics, 1, 1);

@@ -355,7 +355,7 @@ namespace GamePrototype.GameLogic
             // Points of interest are read by index: entry 2 is the goal tile whose entry ends the
             // round, and entry 0 below is the start tile where all players spawn.
             this.goalNode = levelGenerator.PointsOfInterest[2].SceneNode;
-            primDrawer = new PrimitivesDrawer(content.Load<Effect>("Hud/primitives"), graphics);
+            primDrawer = new PrimitivesDrawer(content.Load<Effect>("HUD/primitives"), graphics);
 
             // Sounds are loaded up front so that later PlaySoundEffect calls, such as the radar
             // sweep during the intro, find them.
@@ -519,7 +519,7 @@ namespace GamePrototype.GameLogic
         /// </summary>
         private void FixZombies(GraphicsDevice graphics, LevelTileNode startNode)
         {
-            Model bear = content.Load<Model>(@"Models\zombiebear\deadbear");
+            Model bear = content.Load<Model>(@"models\zombiebear\deadbear");
 
             ZombieBear.FixZombieModel(bear);
         }

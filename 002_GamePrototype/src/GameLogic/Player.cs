@@ -169,7 +169,7 @@ namespace GamePrototype.GameLogic
 
             playerModel = new ModelNode("PlayerModel_" + id)
                 {
-                    Asset = "Models\\New_Monkey_sigway\\MonkeyHighPoly",
+                    Asset = "models\\New_Monkey_sigway\\MonkeyHighPoly",
                     Rotation = baseRotation,
                     Scale = new Vector3(0.5f, 0.5f, 0.5f),
                     Position = new Vector3(0, 10, 0)
@@ -181,8 +181,8 @@ namespace GamePrototype.GameLogic
             Weapons = new Weapon[MAX_WEAPONS];
             ammoStats = new int[2];
 
-            heavyAmmo = content.Load<Texture2D>(@"Hud\Weapons\heavyammo");
-            lightAmmo = content.Load<Texture2D>(@"Hud\Weapons\lightammo");
+            heavyAmmo = content.Load<Texture2D>(@"HUD\Weapons\heavyammo");
+            lightAmmo = content.Load<Texture2D>(@"HUD\Weapons\lightammo");
 
             ammoStats[(int)AmmoType.Light] = MAX_LIGHT_AMMO;
             ammoStats[(int)AmmoType.Heavy] = MAX_HEAVY_AMMO;

@@ -83,7 +83,7 @@ namespace GamePrototype.GameLogic
             AudioManager.LoadSoundEffect(content, ZOMBIE_DEAD_SOUND);
             
             Model = new ModelNode("ZombieModel");
-            Model.Asset = "Models\\zombiebear\\deadbear";
+            Model.Asset = "models\\zombiebear\\deadbear";
             Model.AnimationFactor = 2;
             Model.Position.X += 4;
             radius = ZOMBIE_RADIUS;

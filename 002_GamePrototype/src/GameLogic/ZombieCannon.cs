@@ -33,7 +33,7 @@ namespace GamePrototype.GameLogic
 
             //Build the Model node.
             Model = new ModelNode("ZombieModel");
-            Model.Asset = @"Models\Cannon\Cannon";
+            Model.Asset = @"models\Cannon\Cannon";
             Model.AnimationFactor = 2.0;
             Model.Scale = new Vector3(0.15f);
 

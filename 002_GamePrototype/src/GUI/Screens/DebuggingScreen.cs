@@ -67,13 +67,13 @@ namespace GamePrototype.GUI.Screens
             depthRT = new RenderTarget2D(
                 GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Single, DepthFormat.Depth24);
 
-            clearBufferEffect = content.Load<Effect>("EngineFx/ClearGBuffer");
+            clearBufferEffect = content.Load<Effect>(EngineFX.ClearGBuffer);
 
             quadRenderer = new DeferredShadingTutorial.QuadRenderer();
             quadRenderer.LoadContent(GraphicsDevice);
 
-            pointLightEffect = content.Load<Effect>("EngineFx/PointLight");
-            gbufferEffect = content.Load<Effect>("EngineFx/RenderGBuffer");
+            pointLightEffect = content.Load<Effect>(EngineFX.PointLight);
+            gbufferEffect = content.Load<Effect>(EngineFX.RenderGBuffer);
 
             model = content.Load<Model>(@"models\player\player");
 
@@ -92,14 +92,14 @@ namespace GamePrototype.GUI.Screens
 
             di.GraphicsDevice = GraphicsDevice;
 
-            directionalLightEffect = content.Load<Effect>("EngineFx/DirectionalLight");
+            directionalLightEffect = content.Load<Effect>(EngineFX.DirectionalLight);
 
             lightRT = new RenderTarget2D(
                 GraphicsDevice, backBufferWidth, backBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24);
 
-            finalCombineEffect = content.Load<Effect>("EngineFx/CombineFinal");
+            finalCombineEffect = content.Load<Effect>(EngineFX.CombineFinal);
 
-            sphere = content.Load<Model>(@"EngineFx\sphere");
+            sphere = content.Load<Model>(@"enginefx\sphere");
         }
 
         public override void Update(GameTime gameTime)
