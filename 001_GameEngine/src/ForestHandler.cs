@@ -19,16 +19,16 @@ namespace GameEngine
                 UpdateMapNode(root);
             }
 
-            SceneNode dummy;
+            SceneNode removedNode;
             List<string> keys = new List<string>(map.Keys);
             foreach (string key in keys)
             {
-                if (!ContainsNode(key, out dummy))
+                if (!ContainsNode(key, out removedNode))
                 {
-                    map.Remove(key, out dummy);
+                    map.Remove(key, out removedNode);
                     if (mapRemoveInvoker != null)
                     {
-                        mapRemoveInvoker(this, key, dummy);
+                        mapRemoveInvoker(this, key, removedNode);
                     }
                 }
             }

@@ -51,7 +51,7 @@ namespace GameEngine
             for (int i = nl.Count - 1; i >= 0; i--)
             {
                 SceneNode child = nl[i];
-                INodeUpdateable upd = child as SceneNode as INodeUpdateable;
+                INodeUpdateable upd = child as INodeUpdateable;
                 if (upd != null)
                     upd.Update(dt, di);
                 UpdateRecursive(child.ChildNodes, dt, di);
@@ -62,7 +62,7 @@ namespace GameEngine
         {
             for (int i = 0; i < nl.Count; i++)
             {
-                INodeRenderable r = nl[i] as SceneNode as INodeRenderable;
+                INodeRenderable r = nl[i] as INodeRenderable;
                 if (r != null)
                     r.Draw(dt, drawInfo);
                 DrawRecursive(nl[i].ChildNodes, dt, drawInfo);
@@ -73,7 +73,7 @@ namespace GameEngine
         {
             for (int i = 0; i < nl.Count; i++)
             {
-                INodeLoadable l = nl[i] as SceneNode as INodeLoadable;
+                INodeLoadable l = nl[i] as INodeLoadable;
                 if (l != null)
                     l.LoadContent(content, device);
                 LoadRecursive(nl[i].ChildNodes, content, device);
@@ -83,7 +83,7 @@ namespace GameEngine
         {
             for (int i = 0; i < nl.Count; i++)
             {
-                ObjectNode o = nl[i] as SceneNode as ObjectNode;
+                ObjectNode o = nl[i] as ObjectNode;
                 if (o != null)
                     o.UpdateBoundingBox();
                 UpdateBoundingBoxes(nl[i].ChildNodes);
@@ -94,7 +94,7 @@ namespace GameEngine
         {
             for (int i = 0; i < nl.Count; i++)
             {
-                INodeLoadable l = nl[i] as SceneNode as INodeLoadable;
+                INodeLoadable l = nl[i] as INodeLoadable;
                 if (l != null)
                     l.UnloadContent();
                 UnloadRecursive(nl[i].ChildNodes);

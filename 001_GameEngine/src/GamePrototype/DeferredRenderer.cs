@@ -314,7 +314,7 @@ namespace GamePrototype
             fxSSAO.Techniques[0].Passes[0].End();
             fxSSAO.End();
         }
-        private void GGDrawPointLight(Vector3 lightPosition, Color color, float lightRadius, float lightIntensity)
+        private void DrawPointLightSphere(Vector3 lightPosition, Color color, float lightRadius, float lightIntensity)
         {
             Matrix World = Matrix.CreateScale(lightRadius * 0.01f) * Matrix.CreateTranslation(lightPosition);
             fxGBuffer.Parameters["World"].SetValue(World);

@@ -251,25 +251,24 @@ namespace GameEngine.Helpers
 			else
 			{
 				float a = -Vector2.Dot(Direction, vectorDiff);
-				// Despite the names, tmin holds the larger root and tmax the smaller one.
-				float tmin = a + (float)Math.Sqrt(det);
-				float tmax = a - (float)Math.Sqrt(det);
+				float tFar = a + (float)Math.Sqrt(det);
+				float tNear = a - (float)Math.Sqrt(det);
 
 				// Both roots negative means the circle is wholly behind the ray. One negative root
 				// means the origin is inside the circle, so the exit point is returned.
-				if (tmin < 0) 
+				if (tFar < 0) 
 				{
-					if (tmax < 0) 
+					if (tNear < 0) 
 						return false;
 					
-					collisionDistance = tmax;
+					collisionDistance = tNear;
 					return true;
 				}
 				else 
 				{
-					if (tmax < 0) 
+					if (tNear < 0) 
 					{
-						collisionDistance = tmin;
+						collisionDistance = tFar;
 						return true;
 					}
 					else 
@@ -277,7 +276,7 @@ namespace GameEngine.Helpers
 						// For a ray from (0,0) along (1,0) and a circle at (5,0) with radius 2: b
 						// = -5, det = 25 - 25 + 4 = 4, and the roots are 7 and 3, so the distance
 						// is 3.
-						collisionDistance = Math.Min(tmin, tmax);
+						collisionDistance = Math.Min(tFar, tNear);
 						return true;
 					}
 				}

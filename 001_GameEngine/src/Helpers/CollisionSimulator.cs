@@ -141,10 +141,10 @@ namespace GameEngine.Helpers
                 
             }
 
-            bool y = false,
-                x = false,
-                yMax = false,
-                xMax = false;
+            bool searchBelow = false,
+                searchLeft = false,
+                searchAbove = false,
+                searchRight = false;
 
             leftRay.Position = rightRay.Position = ray.Position;
             leftRay.Direction = new Vector2(-leftNormal.Y, leftNormal.X);
@@ -159,22 +159,22 @@ namespace GameEngine.Helpers
             {
                 if (dist < maxDistance)
                 {
-                    x = true;
+                    searchLeft = true;
                 }
 
                 if (IntersectsUp(rightRay, out dist))
                 {
                     if (dist < maxDistance)
                     {
-                        yMax = true;
+                        searchAbove = true;
                     }
                 }
                 else
                 {
                     // stop ray from going out into another tile:
-                    if (!x && IntersectsLeft(rightRay, out dist) && dist < maxDistance)
+                    if (!searchLeft && IntersectsLeft(rightRay, out dist) && dist < maxDistance)
                     {
-                        x = true;
+                        searchLeft = true;
                     }
                 }
             }
@@ -185,22 +185,22 @@ namespace GameEngine.Helpers
             {
                 if (dist < maxDistance)
                 {
-                    yMax = true;
+                    searchAbove = true;
                 }
 
                 if (IntersectsRight(rightRay, out dist))
                 {
                     if (dist < maxDistance)
                     {
-                        xMax = true;
+                        searchRight = true;
                     }
                 }
                 else
                 {
                     // stop ray from going out into another tile:
-                    if (!yMax && IntersectsUp(rightRay, out dist) && dist < maxDistance)
+                    if (!searchAbove && IntersectsUp(rightRay, out dist) && dist < maxDistance)
                     {
-                        yMax = true;
+                        searchAbove = true;
                     }
                 }
             }
@@ -211,22 +211,22 @@ namespace GameEngine.Helpers
             {
                 if (dist < maxDistance)
                 {
-                    xMax = true;
+                    searchRight = true;
                 }
 
                 if (IntersectsDown(rightRay, out dist))
                 {
                     if (dist < maxDistance)
                     {
-                        y = true;
+                        searchBelow = true;
                     }
                 }
                 else
                 {
                     // stop ray from going out into another tile:
-                    if (!yMax && IntersectsRight(rightRay, out dist) && dist < maxDistance)
+                    if (!searchAbove && IntersectsRight(rightRay, out dist) && dist < maxDistance)
                     {
-                        xMax = true;
+                        searchRight = true;
                     }
                 }
             }
@@ -237,27 +237,27 @@ namespace GameEngine.Helpers
             {
                 if (dist < maxDistance)
                 {
-                    y = true;
+                    searchBelow = true;
                 }
 
                 if (IntersectsLeft(rightRay, out dist))
                 {
                     if (dist < maxDistance)
                     {
-                        x = true;
+                        searchLeft = true;
                     }
                 }
                 else
                 {
                     // stop ray from going out into another tile:
-                    if (!yMax && IntersectsDown(rightRay, out dist) && dist < maxDistance)
+                    if (!searchAbove && IntersectsDown(rightRay, out dist) && dist < maxDistance)
                     {
-                        y = true;
+                        searchBelow = true;
                     }
                 }
             }
 
-            if (x)
+            if (searchLeft)
             {
                 GetTargetsInPieRecursive(
                     new CollisionRay(ray.Position + new Vector2(TILESIZE, 0), ray.Direction),
@@ -265,7 +265,7 @@ namespace GameEngine.Helpers
                     tile.TileLeft);
             }
 
-            if (yMax)
+            if (searchAbove)
             {
                 GetTargetsInPieRecursive(
                     new CollisionRay(ray.Position + new Vector2(0, TILESIZE), ray.Direction),
@@ -273,7 +273,7 @@ namespace GameEngine.Helpers
                     tile.TileAbove);
             }
 
-            if (xMax)
+            if (searchRight)
             {
                 GetTargetsInPieRecursive(
                     new CollisionRay(ray.Position + new Vector2(-TILESIZE, 0), ray.Direction),
@@ -281,7 +281,7 @@ namespace GameEngine.Helpers
                     tile.TileRight);
             }
 
-            if (y)
+            if (searchBelow)
             {
                 GetTargetsInPieRecursive(
                     new CollisionRay(ray.Position + new Vector2(0, -TILESIZE), ray.Direction),
@@ -684,7 +684,7 @@ namespace GameEngine.Helpers
             for (int i = 0; i < tileScene.DynamicCount; i++)
             {
                 DynamicCircleNode otherNode = tileScene[i];
-                if ((object)otherNode != (object)dynNode)
+                if (otherNode != dynNode)
                 {
                     // NOTE: offsets are gone (removed) at this point, since the last computation
                     if (otherNode.GetCollisionCircle().Intersects(dynCircle, out contactMove))

@@ -93,29 +93,29 @@ namespace GameEngine.Helpers
 
         public static Vector2? GetXYPlanePosition(Vector2 fromPosition, bool snap)
         {
-            Vector2? screenCoord = GetXYPlanePosition(fromPosition);
-            if (snap && screenCoord.HasValue)
-                return xyGrid.Snap(screenCoord.Value);
+            Vector2? planePosition = GetXYPlanePosition(fromPosition);
+            if (snap && planePosition.HasValue)
+                return xyGrid.Snap(planePosition.Value);
             else
-                return screenCoord;
+                return planePosition;
         }
 
         public static Vector2? GetXYPlanePosition(Ray ray, bool snap)
         {
-            Vector2? screenCoord = GetXYPlanePosition(ray);
-            if (snap && screenCoord.HasValue)
-                return xyGrid.Snap(screenCoord.Value);
+            Vector2? planePosition = GetXYPlanePosition(ray);
+            if (snap && planePosition.HasValue)
+                return xyGrid.Snap(planePosition.Value);
             else
-                return screenCoord;
+                return planePosition;
         }
 
         public static Vector2? GetXYPlanePosition(bool snap)
         {
-            Vector2? screenCoord = GetXYPlanePosition();
-            if (snap && screenCoord.HasValue)
-                return xyGrid.Snap(screenCoord.Value);
+            Vector2? planePosition = GetXYPlanePosition();
+            if (snap && planePosition.HasValue)
+                return xyGrid.Snap(planePosition.Value);
             else
-                return screenCoord;
+                return planePosition;
         }
 
         public static Vector3? PlaneRayIntersectionPoint(Ray ray, Plane p)
@@ -151,30 +151,30 @@ namespace GameEngine.Helpers
 
         public static Vector2? GetXZPlanePosition(Ray ray, bool snap)
         {
-            Vector2? screenCoord = GetXZPlanePosition(ray);
-            if (snap && screenCoord.HasValue)
-                return xzGrid.Snap(screenCoord.Value);
+            Vector2? planePosition = GetXZPlanePosition(ray);
+            if (snap && planePosition.HasValue)
+                return xzGrid.Snap(planePosition.Value);
             else
-                return screenCoord;
+                return planePosition;
         }
 
         public static Vector2? GetXZPlanePosition(Vector2 fromPosition, bool snap)
         {
-            Vector2? screenCoord = GetXZPlanePosition(fromPosition);
-            if (snap && screenCoord.HasValue)
-                return xzGrid.Snap(screenCoord.Value);
+            Vector2? planePosition = GetXZPlanePosition(fromPosition);
+            if (snap && planePosition.HasValue)
+                return xzGrid.Snap(planePosition.Value);
             else
-                return screenCoord;
+                return planePosition;
         }
 
 
         public static Vector2? GetXZPlanePosition(bool snap)
         {
-            Vector2? screenCoord = GetXZPlanePosition();
-            if (snap && screenCoord.HasValue)
-                return xzGrid.Snap(screenCoord.Value);
+            Vector2? planePosition = GetXZPlanePosition();
+            if (snap && planePosition.HasValue)
+                return xzGrid.Snap(planePosition.Value);
             else
-                return screenCoord;
+                return planePosition;
         }
     }
 }

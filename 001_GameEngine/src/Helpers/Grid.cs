@@ -201,9 +201,7 @@ namespace GameEngine.Helpers
 
             float halfX = (width / 2F) * distance;
             float halfY = (height / 2F) * distance;
-            Vector2 back = new Vector2(Snap(input.X + halfX) - halfX, Snap(input.Y + halfY) - halfY);
-
-            return back;
+            return new Vector2(Snap(input.X + halfX) - halfX, Snap(input.Y + halfY) - halfY);
         }
 
         public float Snap(float unsnapped)

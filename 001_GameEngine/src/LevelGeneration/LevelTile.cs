@@ -162,11 +162,11 @@ namespace GameEngine.LevelGeneration
                         if (this.topEdge == EdgeState.Edge)
                         {
                             // 90 or 270 degree rotation
-                            this.rotation = (Rotation)((Util.Random.Next(2) == 1) ? 90 : 270);
+                            this.rotation = (Util.Random.Next(2) == 1) ? Rotation.Right : Rotation.Left;
                         }
                         else
                         {
-                            this.rotation = (Rotation)((Util.Random.Next(2) == 1) ? 0 : 180);
+                            this.rotation = (Util.Random.Next(2) == 1) ? Rotation.Up : Rotation.Down;
                         }
 
 

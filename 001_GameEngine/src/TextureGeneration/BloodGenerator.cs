@@ -10,7 +10,7 @@ namespace GameEngine.TextureGeneration
         public int LiquidAmount
         {
             get { return liquidAmount; }
-            set { liquidAmount = (int)MathHelper.Clamp(value, 20, 8192); }
+            set { liquidAmount = MathHelper.Clamp(value, 20, 8192); }
         }
         float slope;
         public float Slope

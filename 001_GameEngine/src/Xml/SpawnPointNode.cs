@@ -199,23 +199,23 @@ namespace GameEngine.Xml
                 }
                 else
                 {
-                    int one = -1;
+                    int visibleIndex = -1;
                     if (RespawnTime >= 40f)
                     {
-                        one = 3;
+                        visibleIndex = 3;
                     }
                     else if (RespawnTime >= 10f)
                     {
-                        one = 2;
+                        visibleIndex = 2;
                     }
                     else if (RespawnTime > 0)
                     {
-                        one = 1;
+                        visibleIndex = 1;
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        if (i == one)
+                        if (i == visibleIndex)
                             Models[i].IsVisible = true;
                         else
                             Models[i].IsVisible = false;

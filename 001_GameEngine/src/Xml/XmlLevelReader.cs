@@ -137,12 +137,12 @@ namespace GameEngine.Xml
 
         public IEnumerator<SceneNode> GetEnumerator()
         {
-            return (IEnumerator<SceneNode>)nodes.GetEnumerator();
+            return nodes.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return (System.Collections.IEnumerator)nodes.GetEnumerator();
+            return nodes.GetEnumerator();
         }
 
         public SceneNode this[string index]
