@@ -60,7 +60,7 @@ namespace GamePrototype.GameLogic
 
         public override void Update(GameTime gameTime, DrawInfo di)
         {
-            float delta = (float)gameTime.ElapsedSeconds();
+            float delta = gameTime.ElapsedSeconds();
 
             if (Dead)
                 return;

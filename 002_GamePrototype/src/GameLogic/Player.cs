@@ -831,14 +831,14 @@ namespace GamePrototype.GameLogic
             float mapSize = 3f;
             int mapWidth = (int)(mapSize * minimapDiagonalSize);
             Vector2 tpos = new Vector2(graphics.Viewport.Width - (10 + mapWidth), 10+mapWidth);
-            Vector2 meow = new Vector2(miniMap.Width / 2, miniMap.Height / 2);
+            Vector2 origin = new Vector2(miniMap.Width / 2, miniMap.Height / 2);
             float rotationy =  (float)-Math.Atan2(Direction.Z, Direction.X) - MathHelper.PiOver2;
             spriteBatch.Draw(miniMap, 
                 tpos, 
                 null, 
                 Color.White, 
                 rotationy, 
-                meow, 
+                origin, 
                 mapSize, 
                 SpriteEffects.None, 
                 0);
@@ -917,7 +917,7 @@ namespace GamePrototype.GameLogic
 
             Color[] temp = new Color[tileSize * tileSize];
 
-            Color[,] test = new Color[tileSize, tileSize];
+            Color[,] tileMatrix = new Color[tileSize, tileSize];
 
             //For every tile we have, set the corresponding color array.
             foreach (var tile in visitedTiles)
@@ -931,7 +931,7 @@ namespace GamePrototype.GameLogic
                     {
                         for (int j = 0; j < tileSize; j++)
                         {
-                            test[i, j] = temp[i * tileSize + j];
+                            tileMatrix[i, j] = temp[i * tileSize + j];
                         }
                     }
 
@@ -945,14 +945,14 @@ namespace GamePrototype.GameLogic
                         rotationAmount = 3;
 
                     for (int i = 0; i < rotationAmount; i++)
-                        test = RotateMatrix(test, tileSize);
+                        tileMatrix = RotateMatrix(tileMatrix, tileSize);
 
                     //Copy back to 1d temp
                     for (int i = 0; i < tileSize; i++)
                     {
                         for (int j = 0; j < tileSize; j++)
                         {
-                            temp[i * tileSize + j] = test[i, j];
+                            temp[i * tileSize + j] = tileMatrix[i, j];
                         }
                     }                    
                 }

@@ -56,7 +56,7 @@ namespace GamePrototype.GameLogic {
       public float GetReloadProgress() {
          // Returns a fraction from 0 upward while reloading; for example, 750 ms into a 1500 ms
          // reload gives 0.5.
-         return ((float)msSinceStartingReload / ReloadTime);
+         return (msSinceStartingReload / ReloadTime);
       }
 
       public void Update(GameTime gameTime, Player player) {

@@ -186,7 +186,7 @@ namespace GamePrototype.GameLogic
 
 
 
-        public static Weapon[] GetRandomDifferentWeaponsForAGroupOfPlayersBasedOnDifficultySettings(int numberOfPlayers)
+        public static Weapon[] GetRandomDifferentWeapons(int numberOfPlayers)
         {
             Weapon[] weapons = new Weapon[numberOfPlayers];
             WeaponType[] types = (WeaponType[])(Enum.GetValues(typeof(WeaponType)));

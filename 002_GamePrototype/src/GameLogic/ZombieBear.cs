@@ -208,8 +208,7 @@ namespace GamePrototype.GameLogic
                     }
                 }
 
-                var bapl = Model.AnimationPlayer.BoneManipulators;
-                bapl.Clear();
+                Model.AnimationPlayer.BoneManipulators.Clear();
                 if (isAttacking)
                 {
                     UpdateAttackAnimation(gameTime);
@@ -247,10 +246,10 @@ namespace GamePrototype.GameLogic
                         gameWrapper.ThrowItemOnFloor(SpawnPointNode.SpawnType.BigAmmo, "BigAmmo", this);
                     }
                     // Generate new movement values for death
-                    var foo =  this.GenerateValues();
+                    var factor =  this.GenerateValues();
                     animationDone = false;
                     animationStarted = 0f;
-                    AudioManager.PlaySoundEffect(ZOMBIE_DEAD_SOUND, 0.4f, (foo - 0.5f) * 1.5f - 0.25f);
+                    AudioManager.PlaySoundEffect(ZOMBIE_DEAD_SOUND, 0.4f, (factor - 0.5f) * 1.5f - 0.25f);
                     this.PassThrough = true;
                 }
                 else if (Dead && !animationDone)
@@ -363,8 +362,7 @@ namespace GamePrototype.GameLogic
         private float hpToAddWhileGrowingPrSec;
         private void Grow(GameTime gt)
         {
-            float outOf = this.growPrSecond * Util.ElapsedSeconds(gt);
-            this.superFactor = Math.Min(this.superFactor + outOf, 1.5f);
+            this.superFactor = Math.Min(this.superFactor + this.growPrSecond * Util.ElapsedSeconds(gt), 1.5f);
             if(this.superFactor == 1.5f)
             {
                 this.IsGrowing = false;

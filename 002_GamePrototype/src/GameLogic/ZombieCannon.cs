@@ -51,7 +51,7 @@ namespace GamePrototype.GameLogic
             base.Update(gameTime, di);
 
             if (coolDown > 0)
-                coolDown = (float)Math.Max(0, coolDown - Util.ElapsedSeconds(gameTime));
+                coolDown = Math.Max(0, coolDown - Util.ElapsedSeconds(gameTime));
             if (Dead == false && hitpoints <= 0)
             {
                 Dead = true;
@@ -143,8 +143,8 @@ namespace GamePrototype.GameLogic
             Vector2 sourcepoint = Util.ToVector2XZ(Position);
             GameEngine.Helpers.CollisionRay collision = new GameEngine.Helpers.CollisionRay(sourcepoint, Util.ToVector2XZ(p.Position) - sourcepoint);
 
-            Vector2 collisionPoint = new Vector2(Single.MaxValue);
-            List<ObjectNode> nodes = game.CollisionSimulator.ShootRay(collision, ltn.Tile, out collisionPoint);
+            Vector2 hitNormal = new Vector2(Single.MaxValue);
+            List<ObjectNode> nodes = game.CollisionSimulator.ShootRay(collision, ltn.Tile, out hitNormal);
             return (nodes.Contains(p));
         }
 

@@ -80,10 +80,10 @@ namespace GamePrototype.GameLogic
 			{
 				ZombieBear e = new ZombieBear("zomb" + i, DAMAGE[difficulty-1], HITPOINTS[difficulty-1],
                     GetMovementSpeed(difficulty), collisionSimulator, content, wrapper);
-				Util.LoadRecursive(((SceneNode)e).ChildNodes, content, graphics);
+				Util.LoadRecursive(e.ChildNodes, content, graphics);
 				
-				((ZombieBear)e).Model.StartAnimation("TwoSteps", true);
-				enemyPool[i] = (Enemy)e;
+				e.Model.StartAnimation("TwoSteps", true);
+				enemyPool[i] = e;
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace GamePrototype.GameLogic
 
                         // Initialize collision ray, infinite length
                         CollisionRay r = new CollisionRay(new Vector2(enemy.Position.X, enemy.Position.Z), Vector2.UnitX);
-                        Vector2 bestDirection = Vector2.Zero;
+                        Vector2 bestWaypoint = Vector2.Zero;
 
                         // Collision detection, four collision tests in random directions
                         for (int j = 0; j < 4; j++)
@@ -186,13 +186,13 @@ namespace GamePrototype.GameLogic
                             if (l > currentLength)
                             {
                                 //Save as current best angle
-                                bestDirection = r.Position + r.Direction * l;
+                                bestWaypoint = r.Position + r.Direction * l;
                                 currentLength = l;
                             }
                         }
 
 						//Set the next waypoint towards the new target
-						enemy.SetNextWaypoint(new Vector3(bestDirection.X, 0, bestDirection.Y));
+						enemy.SetNextWaypoint(new Vector3(bestWaypoint.X, 0, bestWaypoint.Y));
 					}
 				}
 			}
@@ -380,9 +380,9 @@ namespace GamePrototype.GameLogic
 
         	//Get next spawn point (superpoints get higher priority)
             SpawnPointNode availablePoint = tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.BigZombie);
-            SpawnPointNode availablePoint2 = availablePoint !=null ? availablePoint : tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.Zombie);
+            SpawnPointNode spawnPoint = availablePoint !=null ? availablePoint : tileNode.GetAvailableSpawnPoint(SpawnPointNode.SpawnType.Zombie);
 
-			if (availablePoint2 == null) return;
+			if (spawnPoint == null) return;
 
 			//Set enemy infos
 			enemy.IsInUse = true;
@@ -396,9 +396,9 @@ namespace GamePrototype.GameLogic
 			//Set enemy hitpoints and other details
 			enemy.hitpoints = HITPOINTS[difficulty-1];
 			enemy.CurrentTarget = players[Util.Random.Next(players.Length)];
-			enemy.SetNextWaypoint(((ObjectNode)enemy.CurrentTarget).Position);
+			enemy.SetNextWaypoint(enemy.CurrentTarget.Position);
 			enemy.TicCounter = Util.Random.Next(20);
-			enemy.LastPosition = enemy.Position = availablePoint2.Position;
+			enemy.LastPosition = enemy.Position = spawnPoint.Position;
             
             if (availablePoint != null)
             {

@@ -300,15 +300,15 @@ namespace GamePrototype.GUI.Screens
         private void DrawHeader(SpriteBatch spriteBatch, SpriteFont spriteFont)
         {
 
-            float posx = GUIhelper.GetHorisontalCenter(headLine, spriteFont, Game, 2f);
-            float posy = GUIhelper.GetVerticalCenter(headLine, spriteFont, Game, 2f) * 0.15f;
+            float posx = GUIhelper.GetHorisontalCenter(headLine, spriteFont, Game, headLineScale);
+            float posy = GUIhelper.GetVerticalCenter(headLine, spriteFont, Game, headLineScale) * 0.15f;
             Vector2 pos = new Vector2(posx, posy);
-            spriteBatch.DrawString(spriteFont, headLine, pos, headLineColor, 0f, Vector2.Zero, 2f, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(spriteFont, headLine, pos, headLineColor, 0f, Vector2.Zero, headLineScale, SpriteEffects.None, 0f);
 
 
-            float headLneHeight = spriteFont.MeasureString(headLine).Y * 2f;
+            float headLineHeight = spriteFont.MeasureString(headLine).Y * headLineScale;
             float helpTextHeight = spriteFont.MeasureString(helpTexts[0]).Y * helpTextScale;
-            posy += (headLneHeight + spaceBetweenControlsVertical);
+            posy += (headLineHeight + spaceBetweenControlsVertical);
 
             for (int i = 0; i < helpTexts.Length; i++)
             {

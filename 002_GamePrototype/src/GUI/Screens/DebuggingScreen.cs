@@ -32,7 +32,7 @@ namespace GamePrototype.GUI.Screens
 
         Model model;
         Model sphere;
-        Texture2D white;
+        Texture2D rustTexture;
 
         Vector2 halfPixel;
 
@@ -79,7 +79,7 @@ namespace GamePrototype.GUI.Screens
 
             spriteBatch = new SpriteBatch(GraphicsDevice);
 
-            white = content.Load<Texture2D>("models/elevator/rust_texture_jpg");
+            rustTexture = content.Load<Texture2D>("models/elevator/rust_texture_jpg");
 
             di.Camera = new OrthoOrbitCamera(
                 (float)Math.PI / 2f,
@@ -156,7 +156,7 @@ namespace GamePrototype.GUI.Screens
             
             gbufferEffect.Parameters["View"].SetValue(di.Camera.View);
             gbufferEffect.Parameters["Projection"].SetValue(di.Camera.Projection);
-            gbufferEffect.Parameters["Texture"].SetValue(white);
+            gbufferEffect.Parameters["Texture"].SetValue(rustTexture);
             gbufferEffect.Parameters["World"].SetValue(Matrix.Identity);
             gbufferEffect.Begin();
             gbufferEffect.CurrentTechnique.Passes[0].Begin();

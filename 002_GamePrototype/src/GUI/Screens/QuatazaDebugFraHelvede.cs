@@ -59,7 +59,7 @@ namespace GamePrototype.GUI.Screens
             basicEffect = new BasicEffect(graphics);
             basicEffect.Texture = content.Load<Texture2D>(@"enginefx\trace");
             basicEffect.TextureEnabled = true;
-            pointList = new VertexPositionColor[(int)(PARTICLE_COUNT * 3)];
+            pointList = new VertexPositionColor[PARTICLE_COUNT * 3];
             q = Quad.GenerateXZ(graphics,100,0, Vector2.Zero, Vector2.Zero, Vector4.One);
             SetupPoints();
             vertexBuffer = new VertexBuffer(graphics, typeof(VertexPositionColor), pointList.Length, BufferUsage.None);
@@ -70,61 +70,54 @@ namespace GamePrototype.GUI.Screens
             float delta = 10;
             float rotationDelta = 0.04f;
             
-            KeyboardState keyState = Keyboard.GetState();
-            if (keyState.IsKeyDown(Keys.Escape))
+            if (Keyboard.GetState().IsKeyDown(Keys.Escape))
                 Game.Exit();
 
-            KeyboardState keyState2 = Keyboard.GetState();
-            if (keyState2.IsKeyDown(Keys.Q))
+            if (Keyboard.GetState().IsKeyDown(Keys.Q))
                 camera.Zoom(delta);
 
-            KeyboardState keyState3 = Keyboard.GetState();
-            if (keyState3.IsKeyDown(Keys.E))
+            if (Keyboard.GetState().IsKeyDown(Keys.E))
                 camera.Zoom(-delta);
 
-            KeyboardState keyState4 = Keyboard.GetState();
-            if (keyState4.IsKeyDown(Keys.D))
+            if (Keyboard.GetState().IsKeyDown(Keys.D))
                 camera.Orbit(rotationDelta, 0);
 
-            KeyboardState keyState5 = Keyboard.GetState();
-            if (keyState5.IsKeyDown(Keys.A))
+            if (Keyboard.GetState().IsKeyDown(Keys.A))
                 camera.Orbit(-rotationDelta, 0);
 
-            KeyboardState keyState6 = Keyboard.GetState();
-            if (keyState6.IsKeyDown(Keys.S))
+            if (Keyboard.GetState().IsKeyDown(Keys.S))
                 camera.Orbit(0, rotationDelta);
 
-            KeyboardState keyState7 = Keyboard.GetState();
-            if (keyState7.IsKeyDown(Keys.W))
+            if (Keyboard.GetState().IsKeyDown(Keys.W))
                 camera.Orbit(0, -rotationDelta);
 
             if (GameEngine.ScreenSystem.InputState.KeyPressed(Keys.T))
             {
                 CollisionRay r = new CollisionRay(new Vector2(0, 0), new Vector2(0, 1), true);
-                float magnitude = 70;
-                traceEmitter.Trace(r, magnitude, 20);
+                float height = 70;
+                traceEmitter.Trace(r, height, 20);
             }
 
             if (GameEngine.ScreenSystem.InputState.IsKeyDown(Keys.F)) 
             {
                 int count = 5;
-                float magnitude = 70;
-                Vector2 normal1 = new Vector2(0,0);
-                Vector2 t1 = new Vector2(-5,-5); 
-                Vector2 t2 = new Vector2(0,1);
+                float height = 70;
+                Vector2 impact = new Vector2(0,0);
+                Vector2 fromDirection = new Vector2(-5,-5); 
+                Vector2 impactNormal = new Vector2(0,1);
 
-                fragmentEmitter.DoFragments(normal1, t2, t1, magnitude, count);
+                fragmentEmitter.DoFragments(impact, impactNormal, fromDirection, height, count);
             }
 
             if (GameEngine.ScreenSystem.InputState.KeyPressed(Keys.B))
             {
                 int count = 5;
-                float magnitude = 70;
-                Vector2 normal1 = new Vector2(0, 0);
-                Vector2 t1 = new Vector2(-5, -5);
-                Vector2 t2 = new Vector2(0, 1);
+                float height = 70;
+                Vector2 impact = new Vector2(0, 0);
+                Vector2 fromDirection = new Vector2(-5, -5);
+                Vector2 impactNormal = new Vector2(0, 1);
 
-                bloodEmitter.DoFragments(normal1, t1, magnitude, count);
+                bloodEmitter.DoFragments(impact, fromDirection, height, count);
             }
 
             traceEmitter.Update(gameTime);

@@ -357,8 +357,8 @@ namespace GamePrototype.GUI.Screens
             }
             
             // Current scale difference: // Hack 
-            float boundsHightTest = spriteFont.MeasureString(difficultyOptions[2]).X * menuScale; // We measure on nightmare, as it is the wides option
-            float menuItemsStretch = boundsWidth + spaceMenuPadding + boundsHightTest;
+            float widestOptionWidth = spriteFont.MeasureString(difficultyOptions[2]).X * menuScale; // We measure on nightmare, as it is the wides option
+            float menuItemsStretch = boundsWidth + spaceMenuPadding + widestOptionWidth;
 
             // Use the width and margins to calculate X possition
             float x = ((Game.Window.ClientBounds.Width - menuItemsStretch) / 2);
